@@ -1,0 +1,21 @@
+namespace Velrenia.StorageClasses
+{
+    /// <summary>
+    /// One /storage entry and the result of listing it.
+    /// </summary>
+    class StorageModel
+    {
+
+private string pathdir;
+	private bool is_not_mounted;
+
+		public string Pathdir {
+			get { return pathdir; }
+			set { pathdir = value; }
+		}
+		public bool Is_not_mounted {
+			get { return is_not_mounted; }
+			set { is_not_mounted = value; }
+		}
+    }
+}
