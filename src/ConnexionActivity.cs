@@ -9,7 +9,6 @@ using Android.Widget;
 using Android.Support.V7.Widget;
 using Android.Net;
 using Android.Media;
-using Android.Support.V4.Content;
 using Android.Support.V4.App;
 using System.Net.Http;
 using Velrenia.Helper;

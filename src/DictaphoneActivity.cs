@@ -8,8 +8,8 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using System.IO;
+using Velrenia.Helper;
 using Android.Support.V7.Widget;
-using Android.Support.V4.Content;
 using Android;
 
 namespace Velrenia

@@ -19,7 +19,6 @@ using Android;
 using Android.Util;
 using Velrenia.Adapters;
 using Android.Views;
-using Javax.Xml.Transform;
 using System.Threading.Tasks;
 
 namespace Velrenia

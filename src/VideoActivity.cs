@@ -11,6 +11,7 @@ using System.Timers;
 using Android.Preferences;
 using Android.Text;
 using System.IO;
+using Velrenia.Helper;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Linq;

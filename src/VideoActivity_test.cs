@@ -19,7 +19,6 @@ using Android.Text.Format;
 using Android.Content.PM;
 using Velrenia.Activities;
 using Android.Net;
-using Android.Support.V4.Content.Res;
 
 namespace Velrenia
 {

@@ -8,7 +8,6 @@ using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Widget;
 using Firebase.Crash;
-using Velrenia.Fragments;
 using Velrenia.Helper;
 using Org.Json;
 using Plugin.Connectivity;
