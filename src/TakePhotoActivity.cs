@@ -381,7 +381,7 @@ namespace Velrenia
                         // début du traitement localement des images
 
 
-                        newvideolength = utils.duratioMillis(audiourl); // on prend le temps de l'audiorecord
+                        newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp"); // on prend le temps de l'audiorecord
                         // The shift is in milliseconds, and it is divided by 1000 below because
                         // photo names carry whole seconds, e.g. 95400 - 60200 = 35200 gives 35 s.
                         int totaldecaleOfimage = newvideolength - lastaudiolength;
@@ -726,7 +726,7 @@ namespace Velrenia
 
                 // début du traitement localement des images
 
-                newvideolength = utils.duratioMillis(audiourl); // on prend le temps de l'audiorecord
+                newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp"); // on prend le temps de l'audiorecord
                 int totaldecaleOfimage = newvideolength - lastaudiolength;
                 if (ZimagePaths.Count > 0)
                 {

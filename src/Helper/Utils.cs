@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Media;
@@ -235,18 +236,28 @@ namespace Velrenia.Helper
         }
 
         /// <summary>
-        /// Lists only the top-level .mp4 files. The merge order depends on the order GetFiles
-        /// returns them.
+        /// Puts files in the order of their names, numbered segments ("2.3gpp", "10-00 01 05.jpg")
+        /// by their number and before the others, so the "z" tail comes last. GetFiles gives the
+        /// file system's order.
+        /// </summary>
+        private static String[] Trier(String[] files)
+        {
+            return files.OrderBy(f => Int32.TryParse(System.IO.Path.GetFileName(f).Split('.', '-')[0], out int n) ? n : Int32.MaxValue)
+                .ThenBy(f => f, StringComparer.Ordinal).ToArray();
+        }
+
+        /// <summary>
+        /// Lists only the top-level .mp4 files, in the order they merge in.
         /// </summary>
         public static String[] All_Video(String path) //your directory..
         {
 
-            return System.IO.Directory.GetFiles(path, "*.mp4", SearchOption.TopDirectoryOnly);
+            return Trier(System.IO.Directory.GetFiles(path, "*.mp4", SearchOption.TopDirectoryOnly));
         }
 
         public static String[] All_Audio(String path) //your directory..
         {
-            return System.IO.Directory.GetFiles(path, "*.3gpp", SearchOption.TopDirectoryOnly);
+            return Trier(System.IO.Directory.GetFiles(path, "*.3gpp", SearchOption.TopDirectoryOnly));
         }
 
         public static String[] All_mp3Audio(String path) //your directory..
@@ -258,14 +269,14 @@ namespace Velrenia.Helper
         public static String[] All_Image(String path) //your directory..
         {
 
-            return System.IO.Directory.GetFiles(path, "*.jpg", SearchOption.TopDirectoryOnly);
+            return Trier(System.IO.Directory.GetFiles(path, "*.jpg", SearchOption.TopDirectoryOnly));
         }
 
         public static List<String> All_Image_list(String path) //your directory..
         {
             List<String> tlist = new List<string>();
 
-            String[] files = System.IO.Directory.GetFiles(path, "*.jpg", SearchOption.TopDirectoryOnly);
+            String[] files = Trier(System.IO.Directory.GetFiles(path, "*.jpg", SearchOption.TopDirectoryOnly));
 
             for (int i = 0; i < files.Length; i++)
             {

@@ -1,0 +1,191 @@
+using System.IO;
+using System.Linq;
+using Android.Runtime;
+using Velrenia.Activities;
+using Velrenia.Helper;
+using Xunit;
+
+namespace Velrenia.Tests
+{
+    public class MediaTests
+    {
+        static void Near(int expected, int actual, int tolerance = 400) =>
+            Assert.InRange(actual, expected - tolerance, expected + tolerance);
+
+        static string Folder(Phone phone) => Directory.GetDirectories(phone.Dictations).Single();
+
+        [Fact]
+        public void Photo_dictation_records_segments_with_a_photo_plays_and_merges_on_stop()
+        {
+            var phone = new Phone();
+            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 2.2", "click recording_shoot_button", "wait 0.5",
+                "click recording_play_pause_button", "click recording_play_pause_button", "wait 1.2", "click recording_play_pause_button");
+            string folder = Folder(phone);
+            Assert.Equal(new[] { "1.3gpp", "2.3gpp" }, Utils.All_Audio(folder).Select(Path.GetFileName));
+            Assert.Equal("1-00 00 02.jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
+
+            phone.Run("click player_play_pause_button", "wait 2.3");
+            Assert.Contains("Playingtimerdisplay: TextView \"00:02\"", phone.Screen);
+            Assert.Contains("imageView1: ImageView image 3-00 00 02.jpg", phone.Screen);
+
+            phone.Run("click recording_stop_button");
+            Assert.Contains("-- dialog message \"Uploader votre dictée?\" [Maintenant] [Plus tard]", phone.Screen);
+            string name = Path.GetFileName(folder);
+            Assert.Equal(new[] { name + ".3gpp", name + "-00 00 02.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
+            Near(3900, Phone.Duration(Path.Combine(folder, name + ".3gpp")));
+
+            phone.Run("press Plus tard");
+            Assert.Contains("0: " + name, phone.Screen);
+        }
+
+        [Fact]
+        public void Recording_again_after_a_partial_playback_overwrites_the_rest_with_Ecraser()
+        {
+            var phone = new Phone();
+            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.1", "click recording_shoot_button", "wait 2",
+                "click recording_shoot_button", "wait 0.5", "click recording_play_pause_button", "click player_play_pause_button", "wait 2.1",
+                "click player_play_pause_button", "click recording_play_pause_button");
+            Assert.Contains("[Ecraser] [Décaler]", phone.Screen);
+
+            phone.Run("press Ecraser", "wait 1", "back");
+            string folder = Folder(phone), name = Path.GetFileName(folder);
+            Assert.Equal(new[] { name + ".3gpp", name + "-00 00 01.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
+            Near(3000, Phone.Duration(Path.Combine(folder, name + ".3gpp")));
+        }
+
+        [Fact]
+        public void Recording_again_after_a_partial_playback_shifts_the_tail_and_its_photos_with_Decaler()
+        {
+            var phone = new Phone();
+            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 3.1", "click recording_shoot_button", "wait 1",
+                "click recording_play_pause_button", "click player_play_pause_button", "wait 1.5", "click player_play_pause_button",
+                "click recording_play_pause_button", "press Décaler", "wait 2.1", "click recording_stop_button");
+
+            string folder = Folder(phone), name = Path.GetFileName(folder);
+            Assert.Equal(name + "-00 00 05.jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
+            Near(6300, Phone.Duration(Path.Combine(folder, name + ".3gpp")), 500);
+        }
+
+        [Fact]
+        public void Dictaphone_records_and_plays_back()
+        {
+            var phone = new Phone();
+            phone.Run("click dictaphone", "type dialog Martin", "press OK", "click start", "wait 1.5", "click stop");
+
+            string folder = Folder(phone);
+            Near(1500, Phone.Duration(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp")));
+            Assert.Contains("start: ImageButton\n", phone.Screen);
+            phone.Run("wait 2");
+            Assert.Contains("start: ImageButton (disabled)", phone.Screen);
+        }
+
+        [Fact]
+        public void Video_dictation_records_with_the_zoom_and_merges_on_stop()
+        {
+            var phone = new Phone();
+            phone.Run("click dictee_video", "type dialog Leroy", "press OK", "click recording_play_pause_button", "seek zoom_seekbar 7", "wait 1.5");
+            Assert.Contains("camera: open, zoom 7", phone.Screen);
+
+            phone.Run("click stop_button");
+            string folder = Folder(phone), video = Path.Combine(folder, Path.GetFileName(folder) + ".mp4");
+            Assert.Equal(new[] { video }, Directory.GetFiles(folder));
+            Near(1500, Phone.Duration(video));
+            Assert.Equal(new[] { "soun", "vide" }, Com.Googlecode.Mp4parser.Authoring.Container.Mp4.MovieCreator.Build(video).Tracks.Select(t => t.Handler));
+            Assert.Contains("Uploader votre dictée?", phone.Screen);
+        }
+
+        [Fact]
+        public void Player_plays_pauses_and_seeks_a_dictation_from_the_home_list()
+        {
+            var phone = new Phone();
+            phone.Dictation("Blanc 1 2 2026 10 0 0", 3000, video: true);
+            phone.Restart();
+
+            phone.Run("select dictees 0", "wait 1.2");
+            Assert.StartsWith("== PlayerActivity", phone.Screen);
+            Assert.Contains("txlengtime: TextView \"00:03\"", phone.Screen);
+            Assert.Contains("txtime: TextView \"00:01\"", phone.Screen);
+
+            phone.Run("seek playerSeekbar 2000", "click imgPlayorPause", "wait 1.2");
+            Assert.Contains("imgPlayorPause: ImageButton image play_mp3", phone.Screen);
+            Assert.Contains("txtime: TextView \"00:02\"", phone.Screen);
+            phone.Run("wait 1");
+            Assert.Contains("txtime: TextView \"00:02\"", phone.Screen);
+        }
+
+        [Fact]
+        public void Photo_player_shows_the_photo_taken_at_or_before_the_current_second()
+        {
+            var phone = new Phone();
+            phone.Dictation("Gros 1 2 2026 10 0 0", 3000, false, "Gros-00 00 02.jpg");
+            phone.Restart();
+
+            phone.Run("select dictees 0", "wait 1.3");
+            Assert.StartsWith("== DcitaPlayerActivity", phone.Screen);
+            Assert.Contains("imageView2: ImageView image sablier_animation_5_rond", phone.Screen);
+            phone.Run("wait 1");
+            Assert.Contains("imageView2: ImageView image Gros-00 00 02.jpg", phone.Screen);
+        }
+
+        [Fact]
+        public void Sup_finds_the_photo_at_or_before_a_time()
+        {
+            var phone = new Phone();
+            phone.Dictation("Roux 1 2 2026 10 0 0", 100, false, "Roux-00 00 05.jpg", "Roux-00 01 10.jpg", "Roux-00 00 20.jpg");
+            phone.Restart();
+            phone.Run("select dictees 0");
+            var player = (DcitaPlayerActivity)Host.Top;
+
+            Assert.Equal(1, player.sup("00:20"));
+            Assert.Equal(1, player.sup("01:00"));
+            Assert.Equal(-1, player.sup("00:04"));
+            Assert.Equal(2, player.sup("1:00:00"));
+        }
+
+        [Fact]
+        public void Segments_list_in_number_order_with_the_tail_last()
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            foreach (string name in new[] { "z.3gpp", "10.3gpp", "2.3gpp", "1.3gpp" }) File.WriteAllText(Path.Combine(folder, name), "");
+
+            Assert.Equal(new[] { "1.3gpp", "2.3gpp", "10.3gpp", "z.3gpp" }, Utils.All_Audio(folder).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void Trim_cuts_a_video_at_its_sync_samples()
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName, video = Path.Combine(folder, "1.mp4"), cut = Path.Combine(folder, "2.mp4");
+            Phone.Record(video, 2500, video: true);
+
+            AVideoMerge.startTrim(video, cut, 1300, 1700);
+
+            var tracks = Com.Googlecode.Mp4parser.Authoring.Container.Mp4.MovieCreator.Build(cut).Tracks;
+            Near(1000, Phone.Duration(cut), 40);
+            Assert.Equal(30, tracks.Single(t => t.Handler == "vide").Samples.Count);
+            Assert.Equal(1, tracks.Single(t => t.Handler == "vide").GetSyncSamples()[0]);
+        }
+
+        [Fact]
+        public void Merged_file_lasts_as_long_as_its_segments()
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            Phone.Record(Path.Combine(folder, "1.3gpp"), 600);
+            Phone.Record(Path.Combine(folder, "2.3gpp"), 900);
+
+            Assert.True(AVideoMerge.mergeMediaFiles(true, Utils.All_Audio(folder), Path.Combine(folder, "all.mp4")));
+
+            Assert.Equal(Utils.All_Audio(folder).Sum(Phone.Duration), Phone.Duration(Path.Combine(folder, "all.mp4")));
+        }
+
+        [Fact]
+        public void DecalerZImage_shifts_the_time_in_the_names()
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            foreach (string name in new[] { "z-00 00 07.jpg", "z-00 59 58.jpg" }) File.WriteAllText(Path.Combine(folder, name), "");
+
+            new Utils(null).decalerZImage(Directory.GetFiles(folder), 5, folder + "/d");
+
+            Assert.Equal(new[] { "d-00 00 12.jpg", "d-1 00 03.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+        }
+    }
+}
