@@ -116,7 +116,7 @@ namespace Velrenia
             {
                 using (var client = new HttpClient())
                 {
-                    var response = client.GetAsync("https://www.dictation-service.example/app.checklogin.php?l=" + System.Uri.EscapeDataString(id ?? string.Empty) + "&p=" + System.Uri.EscapeDataString(pwd ?? string.Empty)).Result;
+                    var response = client.GetAsync(Portail.Connexion + "/app.checklogin.php?l=" + System.Uri.EscapeDataString(id ?? string.Empty) + "&p=" + System.Uri.EscapeDataString(pwd ?? string.Empty)).Result;
 
 
                     if (response.IsSuccessStatusCode)

@@ -45,14 +45,14 @@ namespace Velrenia.Activities
         private static ArrayAdapter worldlist = null;
         private static ArrayAdapter delais;
         private List<JSONObject> idList = new List<JSONObject>();
-        private static string domainUrl = "https://www.transcription-portal.example";
+        private static string domainUrl = Portail.Site;
         private static string ftpUser;
         private static string path_son;
         private static string ftpPassword;
         private static string directoryNameToUpload = null;
         private static string filesToUpload = null;
         private static string[] filess;
-        private static string uploadPath = "ftp://ftp.transcription-portal.example/";
+        private static string uploadPath = Portail.Ftp;
         private static string path_dossier = null;
         private static bool logged;
         private static bool dict_no_supp;
@@ -103,7 +103,7 @@ namespace Velrenia.Activities
                     //3gpp rename to mp3
                     if (path_son.Contains(".3gpp"))
                     {
-                        string sz = path_son.Split('.')[0] + ".mp3";
+                        string sz = System.IO.Path.ChangeExtension(path_son, ".mp3");
                         utils.renommer(path_son, sz);
                         path_son = sz;
                     }
@@ -118,7 +118,7 @@ namespace Velrenia.Activities
                     {
                         if (path_son.Contains(".mp3"))
                         {
-                            string s = path_son.Split('.')[0] + ".3gpp";
+                            string s = System.IO.Path.ChangeExtension(path_son, ".3gpp");
                             utils.renommer(path_son, s);
                             path_son = s;
 
@@ -225,7 +225,7 @@ namespace Velrenia.Activities
                     catch(Exception ei) { }
                     if (path_son.Contains(".mp3"))
                     {
-                        string s = path_son.Split('.')[0] + ".3gpp";
+                        string s = System.IO.Path.ChangeExtension(path_son, ".3gpp");
                         utils.renommer(path_son, s);
                         path_son = s;
                     }
@@ -341,7 +341,7 @@ namespace Velrenia.Activities
             private Context _context;
             private string[] modellist;
             List<JSONObject> idList = new List<JSONObject>();
-            private static string domainUrl = "https://www.transcription-portal.example";
+            private static string domainUrl = Portail.Site;
             Utils utils;
             public BackGroundTask(Context context)
             {
@@ -488,7 +488,7 @@ namespace Velrenia.Activities
                 {
                     if (path_son.Contains(".mp3"))
                     {
-                        string s = path_son.Split('.')[0] + ".3gpp";
+                        string s = System.IO.Path.ChangeExtension(path_son, ".3gpp");
                         utils.renommer(path_son, s);
                         path_son = s;
                     }
@@ -570,7 +570,7 @@ namespace Velrenia.Activities
                 {
                     try
                     {
-                        var response = httpClient.GetAsync("https://www.transcription-portal.example/app.checkupload.php?idclient=" + cleanString + "&dossier=" + directoryNameToUpload).Result;
+                        var response = httpClient.GetAsync(Portail.Site + "/app.checkupload.php?idclient=" + cleanString + "&dossier=" + directoryNameToUpload).Result;
 
 
                         if (response.IsSuccessStatusCode)

@@ -216,14 +216,14 @@ namespace Android.Runtime
             caller.CallResume();
         }
 
-        /// <summary>Waits until the main thread and the background tasks have nothing left to do.</summary>
+        /// <summary>Waits until the main thread, the background tasks and the thread pool have nothing left to do.</summary>
         static void Settle()
         {
             DateTime until = DateTime.UtcNow.AddSeconds(60);
             for (int calm = 0; calm < 3 && DateTime.UtcNow < until;)
             {
                 Thread.Sleep(20);
-                calm = loop.Pending == 0 && busy == 0 ? calm + 1 : 0;
+                calm = loop.Pending == 0 && busy == 0 && ThreadPool.PendingWorkItemCount == 0 ? calm + 1 : 0;
             }
         }
 
