@@ -14,7 +14,7 @@ namespace Velrenia
             // Reads the body under the same key the messaging service writes; Extras is null if
             // the activity is opened without them.
             string message = Intent.Extras.GetString("Notificationreceved");
-            
+            FindViewById<Android.Widget.TextView>(Resource.Id.message).Text = message;
         }
     }
 }

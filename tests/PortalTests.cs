@@ -42,13 +42,17 @@ namespace Velrenia.Tests
         public void Dispose() => Server.Dispose();
     }
 
-    public class PortalTests : IClassFixture<Portal>
+    [CollectionDefinition("portal")]
+    public class PortalCollection : ICollectionFixture<Portal> { }
+
+    [Collection("portal")]
+    public class PortalTests
     {
         readonly Portal portal;
 
         public PortalTests(Portal portal) { this.portal = portal; }
 
-        static Phone LoggedIn()
+        internal static Phone LoggedIn()
         {
             var phone = new Phone();
             phone.Run("click connexion", "type identifiant test1", "type password secret1", "click buttoncon");
