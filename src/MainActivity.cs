@@ -42,11 +42,11 @@ namespace Velrenia
             dictees.ItemClick += (c, e) =>
             {
                 // A folder with photos is a photo dictation, played with its photos.
-                string dossier = dossiers[e.Position];
+                string dossier = dossiers[e.Position], son = Son(dossier);
                 Intent lecture = new Intent(this, Utils.All_Image(dossier).Length > 0 ? typeof(DcitaPlayerActivity) : typeof(PlayerActivity));
-                lecture.PutExtra("path_son", Son(dossier));
+                lecture.PutExtra("path_son", son);
                 lecture.PutExtra("path_dossier", dossier);
-                lecture.PutExtra("duree", new Utils(this).Duration(Son(dossier)));
+                lecture.PutExtra("duree", new Utils(this).Duration(son));
                 StartActivity(lecture);
             };
 

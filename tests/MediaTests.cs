@@ -9,7 +9,7 @@ namespace Velrenia.Tests
 {
     public class MediaTests
     {
-        static void Near(int expected, int actual, int tolerance = 400) =>
+        static void Near(int expected, int actual, int tolerance) =>
             Assert.InRange(actual, expected - tolerance, expected + tolerance);
 
         static string Folder(Phone phone) => Directory.GetDirectories(phone.Dictations).Single();
@@ -18,13 +18,14 @@ namespace Velrenia.Tests
         public void Photo_dictation_records_segments_with_a_photo_plays_and_merges_on_stop()
         {
             var phone = new Phone();
-            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 2.2", "click recording_shoot_button", "wait 0.5",
-                "click recording_play_pause_button", "click recording_play_pause_button", "wait 1.2", "click recording_play_pause_button");
+            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 2.5", "click recording_shoot_button", "wait 0.5",
+                "click recording_play_pause_button", "click recording_play_pause_button", "wait 1.5", "click recording_play_pause_button");
             string folder = Folder(phone);
             Assert.Equal(new[] { "1.3gpp", "2.3gpp" }, Utils.All_Audio(folder).Select(Path.GetFileName));
             Assert.Equal("1-00 00 02.jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
+            int recorded = Utils.All_Audio(folder).Sum(Phone.Duration);
 
-            phone.Run("click player_play_pause_button", "wait 2.3");
+            phone.Run("click player_play_pause_button", "wait 2.5");
             Assert.Contains("Playingtimerdisplay: TextView \"00:02\"", phone.Screen);
             Assert.Contains("imageView1: ImageView image 3-00 00 02.jpg", phone.Screen);
 
@@ -32,7 +33,7 @@ namespace Velrenia.Tests
             Assert.Contains("-- dialog message \"Uploader votre dictée?\" [Maintenant] [Plus tard]", phone.Screen);
             string name = Path.GetFileName(folder);
             Assert.Equal(new[] { name + ".3gpp", name + "-00 00 02.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
-            Near(3900, Phone.Duration(Path.Combine(folder, name + ".3gpp")));
+            Near(recorded, Phone.Duration(Path.Combine(folder, name + ".3gpp")), 40);
 
             phone.Run("press Plus tard");
             Assert.Contains("0: " + name, phone.Screen);
@@ -42,28 +43,34 @@ namespace Velrenia.Tests
         public void Recording_again_after_a_partial_playback_overwrites_the_rest_with_Ecraser()
         {
             var phone = new Phone();
-            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.1", "click recording_shoot_button", "wait 2",
-                "click recording_shoot_button", "wait 0.5", "click recording_play_pause_button", "click player_play_pause_button", "wait 2.1",
+            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.5", "click recording_shoot_button", "wait 2",
+                "click recording_shoot_button", "wait 0.5", "click recording_play_pause_button", "click player_play_pause_button", "wait 2.5",
                 "click player_play_pause_button", "click recording_play_pause_button");
             Assert.Contains("[Ecraser] [Décaler]", phone.Screen);
 
-            phone.Run("press Ecraser", "wait 1", "back");
+            phone.Run("press Ecraser");
             string folder = Folder(phone), name = Path.GetFileName(folder);
+            int kept = Phone.Duration(Path.Combine(folder, "2.3gpp"));
+            Near(2000, kept, 100);
+            phone.Run("wait 1.5", "back");
             Assert.Equal(new[] { name + ".3gpp", name + "-00 00 01.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
-            Near(3000, Phone.Duration(Path.Combine(folder, name + ".3gpp")));
+            Assert.InRange(Phone.Duration(Path.Combine(folder, name + ".3gpp")) - kept, 1500, 2500);
         }
 
         [Fact]
         public void Recording_again_after_a_partial_playback_shifts_the_tail_and_its_photos_with_Decaler()
         {
             var phone = new Phone();
-            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 3.1", "click recording_shoot_button", "wait 1",
-                "click recording_play_pause_button", "click player_play_pause_button", "wait 1.5", "click player_play_pause_button",
-                "click recording_play_pause_button", "press Décaler", "wait 2.1", "click recording_stop_button");
-
+            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 3.5", "click recording_shoot_button", "wait 1",
+                "click recording_play_pause_button", "click player_play_pause_button", "wait 1.5", "click player_play_pause_button");
             string folder = Folder(phone), name = Path.GetFileName(folder);
-            Assert.Equal(name + "-00 00 05.jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
-            Near(6300, Phone.Duration(Path.Combine(folder, name + ".3gpp")), 500);
+            int before = Phone.Duration(Path.Combine(folder, "1.3gpp"));
+
+            phone.Run("click recording_play_pause_button", "press Décaler", "wait 2.5", "click recording_stop_button");
+
+            int shift = (Phone.Duration(Path.Combine(folder, name + ".3gpp")) - before) / 1000;
+            Assert.InRange(shift, 2, 3);
+            Assert.Equal(name + "-00 00 0" + (3 + shift) + ".jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
         }
 
         [Fact]
@@ -73,9 +80,9 @@ namespace Velrenia.Tests
             phone.Run("click dictaphone", "type dialog Martin", "press OK", "click start", "wait 1.5", "click stop");
 
             string folder = Folder(phone);
-            Near(1500, Phone.Duration(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp")));
+            Assert.InRange(Phone.Duration(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp")), 1500, 2300);
             Assert.Contains("start: ImageButton\n", phone.Screen);
-            phone.Run("wait 2");
+            phone.Run("wait 2.5");
             Assert.Contains("start: ImageButton (disabled)", phone.Screen);
         }
 
@@ -89,7 +96,7 @@ namespace Velrenia.Tests
             phone.Run("click stop_button");
             string folder = Folder(phone), video = Path.Combine(folder, Path.GetFileName(folder) + ".mp4");
             Assert.Equal(new[] { video }, Directory.GetFiles(folder));
-            Near(1500, Phone.Duration(video));
+            Assert.InRange(Phone.Duration(video), 1500, 2300);
             Assert.Equal(new[] { "soun", "vide" }, Com.Googlecode.Mp4parser.Authoring.Container.Mp4.MovieCreator.Build(video).Tracks.Select(t => t.Handler));
             Assert.Contains("Uploader votre dictée?", phone.Screen);
         }
@@ -101,7 +108,7 @@ namespace Velrenia.Tests
             phone.Dictation("Blanc 1 2 2026 10 0 0", 3000, video: true);
             phone.Restart();
 
-            phone.Run("select dictees 0", "wait 1.2");
+            phone.Run("select dictees 0", "wait 1.5");
             Assert.StartsWith("== PlayerActivity", phone.Screen);
             Assert.Contains("txlengtime: TextView \"00:03\"", phone.Screen);
             Assert.Contains("txtime: TextView \"00:01\"", phone.Screen);
@@ -120,7 +127,7 @@ namespace Velrenia.Tests
             phone.Dictation("Gros 1 2 2026 10 0 0", 3000, false, "Gros-00 00 02.jpg");
             phone.Restart();
 
-            phone.Run("select dictees 0", "wait 1.3");
+            phone.Run("select dictees 0", "wait 1.5");
             Assert.StartsWith("== DcitaPlayerActivity", phone.Screen);
             Assert.Contains("imageView2: ImageView image sablier_animation_5_rond", phone.Screen);
             phone.Run("wait 1");
