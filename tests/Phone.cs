@@ -56,7 +56,7 @@ namespace Velrenia.Tests
         {
             var recorder = new MediaRecorder();
             if (video) recorder.SetVideoSource(VideoSource.Camera);
-            recorder.SetOutputFormat(video ? OutputFormat.Mpeg4 : OutputFormat.ThreeGpp);
+            recorder.SetOutputFormat(video ? OutputFormat.Default : OutputFormat.ThreeGpp);
             recorder.SetOutputFile(file);
             recorder.Prepare();
             recorder.Start();

@@ -14,7 +14,7 @@ namespace Android.Content
     public enum FileCreationMode { Private = 0 }
 
     [Flags]
-    public enum ActivityFlags { TaskOnHome = 0x00004000, ClearTop = 0x04000000, NewTask = 0x10000000 }
+    public enum ActivityFlags { TaskOnHome = 0x00004000, ClearTop = 0x04000000 }
 
     public class Context : Java.Lang.Object
     {
@@ -178,7 +178,7 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Landscape = 0, Portrait = 1 }
 
     [Flags]
     public enum PackageInfoFlags { MatchDefaultOnly = 0x00010000 }
@@ -216,7 +216,7 @@ namespace Android.Util
         public int HeightPixels { get; } = 1920;
     }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1 }
+    public enum ComplexUnitType { Dip = 1 }
 
     public static class TypedValue
     {

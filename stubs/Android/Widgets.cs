@@ -21,7 +21,7 @@ namespace Android.Views
     [Flags]
     public enum WindowManagerFlags { KeepScreenOn = 0x00000080 }
 
-    public enum SurfaceType { Normal = 0, PushBuffers = 3 }
+    public enum SurfaceType { PushBuffers = 3 }
 
     public interface IMenuItem
     {
@@ -307,7 +307,7 @@ namespace Android.Widget
         {
             StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
             Progress = progress;
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, true));
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(Progress));
             StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
         }
 
@@ -325,16 +325,8 @@ namespace Android.Widget
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
-            {
-                SeekBar = seekBar;
-                Progress = progress;
-                FromUser = fromUser;
-            }
-
-            public SeekBar SeekBar { get; }
+            public ProgressChangedEventArgs(int progress) { Progress = progress; }
             public int Progress { get; }
-            public bool FromUser { get; }
         }
     }
 
@@ -403,9 +395,9 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
-        internal virtual void Select(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(this, null, position, position));
+        internal virtual void Select(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
 
-        internal void LongSelect(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(true, this, null, position, position));
+        internal void LongSelect(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
 
         internal virtual string Item(int position)
         {
@@ -419,36 +411,14 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
-            {
-                Handled = handled;
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public bool Handled { get; set; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemLongClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
