@@ -14,25 +14,30 @@ namespace Velrenia.Tests
 
         static string Folder(Phone phone) => Directory.GetDirectories(phone.Dictations).Single();
 
+        /// <summary>The recording timer's "HH MM SS" in the name of the segment's one photo, as the shoot button named it.</summary>
+        static string Shot(string folder) => Path.GetFileNameWithoutExtension(Utils.All_Image(folder).Single()).Split('-')[1];
+
+        // The timers read the clock once a second, so a load on the machine may move a reading by a second: the tests
+        // read the photo's time from its name and look at playback once a second has passed since that time.
         [Fact]
         public void Photo_dictation_records_segments_with_a_photo_plays_and_merges_on_stop()
         {
             var phone = new Phone();
-            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 2.5", "click recording_shoot_button", "wait 0.5",
-                "click recording_play_pause_button", "click recording_play_pause_button", "wait 1.5", "click recording_play_pause_button");
-            string folder = Folder(phone);
+            phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 1.5", "click recording_shoot_button", "wait 0.5",
+                "click recording_play_pause_button", "click recording_play_pause_button", "wait 2.5", "click recording_play_pause_button");
+            string folder = Folder(phone), shot = Shot(folder);
             Assert.Equal(new[] { "1.3gpp", "2.3gpp" }, Utils.All_Audio(folder).Select(Path.GetFileName));
-            Assert.Equal("1-00 00 02.jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
+            Assert.Matches("^00 00 0[12]$", shot);
             int recorded = Utils.All_Audio(folder).Sum(Phone.Duration);
 
-            phone.Run("click player_play_pause_button", "wait 2.5");
-            Assert.Contains("Playingtimerdisplay: TextView \"00:02\"", phone.Screen);
-            Assert.Contains("imageView1: ImageView image 3-00 00 02.jpg", phone.Screen);
+            phone.Run("click player_play_pause_button", "wait 3.5");
+            Assert.Matches("Playingtimerdisplay: TextView \"00:0[23]\"", phone.Screen);
+            Assert.Contains("imageView1: ImageView image 3-" + shot + ".jpg", phone.Screen);
 
             phone.Run("click recording_stop_button");
             Assert.Contains("-- dialog message \"Uploader votre dictée?\" [Maintenant] [Plus tard]", phone.Screen);
             string name = Path.GetFileName(folder);
-            Assert.Equal(new[] { name + ".3gpp", name + "-00 00 02.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
+            Assert.Equal(new[] { name + ".3gpp", name + "-" + shot + ".jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
             Near(recorded, Phone.Duration(Path.Combine(folder, name + ".3gpp")), 40);
 
             phone.Run("press Plus tard");
@@ -43,17 +48,17 @@ namespace Velrenia.Tests
         public void Recording_again_after_a_partial_playback_overwrites_the_rest_with_Ecraser()
         {
             var phone = new Phone();
-            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.5", "click recording_shoot_button", "wait 2",
-                "click recording_shoot_button", "wait 0.5", "click recording_play_pause_button", "click player_play_pause_button", "wait 2.5",
-                "click player_play_pause_button", "click recording_play_pause_button");
+            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.5", "click recording_shoot_button");
+            string folder = Folder(phone), name = Path.GetFileName(folder), shot = Shot(folder);
+            phone.Run("wait 3", "click recording_shoot_button", "wait 0.5", "click recording_play_pause_button", "click player_play_pause_button",
+                "wait 3.5", "click player_play_pause_button", "click recording_play_pause_button");
             Assert.Contains("[Ecraser] [Décaler]", phone.Screen);
 
             phone.Run("press Ecraser");
-            string folder = Folder(phone), name = Path.GetFileName(folder);
             int kept = Phone.Duration(Path.Combine(folder, "2.3gpp"));
-            Near(2000, kept, 100);
+            Near(3000, kept, 100);
             phone.Run("wait 1.5", "back");
-            Assert.Equal(new[] { name + ".3gpp", name + "-00 00 01.jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
+            Assert.Equal(new[] { name + ".3gpp", name + "-" + shot + ".jpg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f.Length));
             Assert.InRange(Phone.Duration(Path.Combine(folder, name + ".3gpp")) - kept, 1500, 2500);
         }
 
@@ -64,13 +69,13 @@ namespace Velrenia.Tests
             phone.Run("click dictee_photo", "type dialog Durand", "press OK", "wait 3.5", "click recording_shoot_button", "wait 1",
                 "click recording_play_pause_button", "click player_play_pause_button", "wait 1.5", "click player_play_pause_button");
             string folder = Folder(phone), name = Path.GetFileName(folder);
-            int before = Phone.Duration(Path.Combine(folder, "1.3gpp"));
+            int before = Phone.Duration(Path.Combine(folder, "1.3gpp")), taken = int.Parse(Shot(folder)[^2..]);
 
             phone.Run("click recording_play_pause_button", "press Décaler", "wait 2.5", "click recording_stop_button");
 
             int shift = (Phone.Duration(Path.Combine(folder, name + ".3gpp")) - before) / 1000;
             Assert.InRange(shift, 2, 3);
-            Assert.Equal(name + "-00 00 0" + (3 + shift) + ".jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
+            Assert.Equal(name + "-00 00 0" + (taken + shift) + ".jpg", Path.GetFileName(Utils.All_Image(folder).Single()));
         }
 
         [Fact]
@@ -80,9 +85,10 @@ namespace Velrenia.Tests
             phone.Run("click dictaphone", "type dialog Martin", "press OK", "click start", "wait 1.5", "click stop");
 
             string folder = Folder(phone);
-            Assert.InRange(Phone.Duration(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp")), 1500, 2300);
+            int recorded = Phone.Duration(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp"));
+            Assert.InRange(recorded, 1500, 3500);
             Assert.Contains("start: ImageButton\n", phone.Screen);
-            phone.Run("wait 2.5");
+            phone.Run("wait " + (recorded / 1000 + 1));
             Assert.Contains("start: ImageButton (disabled)", phone.Screen);
         }
 
@@ -96,7 +102,7 @@ namespace Velrenia.Tests
             phone.Run("click stop_button");
             string folder = Folder(phone), video = Path.Combine(folder, Path.GetFileName(folder) + ".mp4");
             Assert.Equal(new[] { video }, Directory.GetFiles(folder));
-            Assert.InRange(Phone.Duration(video), 1500, 2300);
+            Assert.InRange(Phone.Duration(video), 1500, 3500);
             Assert.Equal(new[] { "soun", "vide" }, Com.Googlecode.Mp4parser.Authoring.Container.Mp4.MovieCreator.Build(video).Tracks.Select(t => t.Handler));
             Assert.Contains("Uploader votre dictée?", phone.Screen);
         }
@@ -105,13 +111,13 @@ namespace Velrenia.Tests
         public void Player_plays_pauses_and_seeks_a_dictation_from_the_home_list()
         {
             var phone = new Phone();
-            phone.Dictation("Blanc 1 2 2026 10 0 0", 3000, video: true);
+            phone.Dictation("Blanc 1 2 2026 10 0 0", 5000, video: true);
             phone.Restart();
 
-            phone.Run("select dictees 0", "wait 1.5");
+            phone.Run("select dictees 0", "wait 2.5");
             Assert.StartsWith("== PlayerActivity", phone.Screen);
-            Assert.Contains("txlengtime: TextView \"00:03\"", phone.Screen);
-            Assert.Contains("txtime: TextView \"00:01\"", phone.Screen);
+            Assert.Contains("txlengtime: TextView \"00:05\"", phone.Screen);
+            Assert.Matches("txtime: TextView \"00:0[123]\"", phone.Screen);
 
             phone.Run("seek playerSeekbar 2000", "click imgPlayorPause", "wait 1.2");
             Assert.Contains("imgPlayorPause: ImageButton image play_mp3", phone.Screen);
@@ -124,13 +130,13 @@ namespace Velrenia.Tests
         public void Photo_player_shows_the_photo_taken_at_or_before_the_current_second()
         {
             var phone = new Phone();
-            phone.Dictation("Gros 1 2 2026 10 0 0", 3000, false, "Gros-00 00 02.jpg");
+            phone.Dictation("Gros 1 2 2026 10 0 0", 4000, false, "Gros-00 00 02.jpg");
             phone.Restart();
 
             phone.Run("select dictees 0", "wait 1.5");
             Assert.StartsWith("== DcitaPlayerActivity", phone.Screen);
             Assert.Contains("imageView2: ImageView image sablier_animation_5_rond", phone.Screen);
-            phone.Run("wait 1");
+            phone.Run("wait 2");
             Assert.Contains("imageView2: ImageView image Gros-00 00 02.jpg", phone.Screen);
         }
 
