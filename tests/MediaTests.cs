@@ -112,7 +112,6 @@ namespace Velrenia.Tests
         {
             var phone = new Phone();
             phone.Dictation("Blanc 1 2 2026 10 0 0", 5000, video: true);
-            phone.Restart();
 
             phone.Run("select dictees 0", "wait 2.5");
             Assert.StartsWith("== PlayerActivity", phone.Screen);
@@ -131,7 +130,6 @@ namespace Velrenia.Tests
         {
             var phone = new Phone();
             phone.Dictation("Gros 1 2 2026 10 0 0", 4000, false, "Gros-00 00 02.jpg");
-            phone.Restart();
 
             phone.Run("select dictees 0", "wait 1.5");
             Assert.StartsWith("== DcitaPlayerActivity", phone.Screen);
@@ -145,7 +143,6 @@ namespace Velrenia.Tests
         {
             var phone = new Phone();
             phone.Dictation("Roux 1 2 2026 10 0 0", 100, false, "Roux-00 00 05.jpg", "Roux-00 01 10.jpg", "Roux-00 00 20.jpg");
-            phone.Restart();
             phone.Run("select dictees 0");
             var player = (DcitaPlayerActivity)Host.Top;
 

@@ -39,13 +39,14 @@ namespace Velrenia.Tests
 
         public string Dictations => Path.Combine(Root, "sdcard", "Android", "data", Host.Package, "files");
 
-        /// <summary>A saved dictation: a folder under the phone's memory with its recording and blank photos.</summary>
+        /// <summary>A saved dictation: a folder under the phone's memory with its recording and blank photos; the app starts again to list it.</summary>
         public string Dictation(string name, int ms, bool video = false, params string[] photos)
         {
             string folder = Path.Combine(Dictations, name);
             Directory.CreateDirectory(folder);
             Record(Path.Combine(folder, name + (video ? ".mp4" : ".3gpp")), ms, video);
             foreach (string photo in photos) File.Copy(Blank, Path.Combine(folder, photo));
+            Restart();
             return folder;
         }
 

@@ -83,7 +83,6 @@ namespace Velrenia.Tests
             if (keep) phone.Run("click parametres", "check dict_no_supp", "back");
             string folder = phone.Dictation("Morel 1 2 2026 10 0 " + (keep ? 1 : 0), 1000, false, "Morel-00 00 00.jpg");
             string name = Path.GetFileName(folder);
-            phone.Restart();
 
             phone.Run("longclick dictees 0");
             Assert.Contains("client: TextView \"Morel\"", phone.Screen);
@@ -106,7 +105,6 @@ namespace Velrenia.Tests
         {
             var phone = new Phone();
             phone.Dictation("Morel 1 2 2026 11 0 0", 300);
-            phone.Restart();
 
             phone.Run("longclick dictees 0");
 
