@@ -322,6 +322,11 @@ namespace Velrenia
 
                             }).Show();
                         }
+                        else
+                        {
+                            RecordorPause();
+                            LoadingLayout.Visibility = Android.Views.ViewStates.Invisible;
+                        }
                     }
                     else
                     {

@@ -79,6 +79,19 @@ namespace Velrenia.Tests
         }
 
         [Fact]
+        public void Recording_again_after_a_playback_to_the_end_continues_at_one_tap()
+        {
+            var phone = new Phone();
+            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.5", "click recording_play_pause_button");
+            string folder = Folder(phone), name = Path.GetFileName(folder);
+            int first = Phone.Duration(Path.Combine(folder, "1.3gpp"));
+
+            phone.Run("click player_play_pause_button", "wait 3", "click recording_play_pause_button", "wait 1.5", "click recording_stop_button");
+            Assert.Equal(name + ".3gpp", Path.GetFileName(Utils.All_Audio(folder).Single()));
+            Assert.InRange(Phone.Duration(Path.Combine(folder, name + ".3gpp")) - first, 1000, 2500);
+        }
+
+        [Fact]
         public void Dictaphone_records_and_plays_back()
         {
             var phone = new Phone();
