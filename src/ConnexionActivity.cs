@@ -89,10 +89,10 @@ namespace Velrenia
             protected override void OnPostExecute(Java.Lang.Object result)
             {
                 base.OnPostExecute(result);
-                _progressDialog.Hide();
+                _progressDialog.Dismiss();
                 ConnexionActivity.idgens = result?.ToString();
 
-                if (Convert.ToInt32(ConnexionActivity.idgens) == 0)
+                if (!int.TryParse(ConnexionActivity.idgens, out int numero) || numero == 0)
                 {
                     Toast.MakeText(_context, "Identifiant ou mot de passe erroné. " + ConnexionActivity.idgens, ToastLength.Long).Show();
                 }
@@ -116,15 +116,22 @@ namespace Velrenia
             {
                 using (var client = new HttpClient())
                 {
-                    var response = client.GetAsync(Portail.Connexion + "/app.checklogin.php?l=" + System.Uri.EscapeDataString(id ?? string.Empty) + "&p=" + System.Uri.EscapeDataString(pwd ?? string.Empty)).Result;
-
-
-                    if (response.IsSuccessStatusCode)
+                    try
                     {
-                        var content = response.Content.ReadAsStringAsync().Result;
+                        var response = client.GetAsync(Portail.Connexion + "/app.checklogin.php?l=" + System.Uri.EscapeDataString(id ?? string.Empty) + "&p=" + System.Uri.EscapeDataString(pwd ?? string.Empty)).Result;
 
 
-                        return content;
+                        if (response.IsSuccessStatusCode)
+                        {
+                            var content = response.Content.ReadAsStringAsync().Result;
+
+
+                            return content;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // With no network or no server, the login fails as a refused request does.
                     }
                 }
                 return null;

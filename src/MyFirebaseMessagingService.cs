@@ -16,9 +16,9 @@ namespace Velrenia
 		public override void OnMessageReceived(RemoteMessage message)
 		{
 			base.OnMessageReceived(message);
-			// GetNotification() is null for data-only messages, so this expects a notification
-			// payload.
-			SendNotification(message.GetNotification().Body);
+			// GetNotification() is null for data-only messages, which carry no text to show.
+			if (message.GetNotification() != null)
+				SendNotification(message.GetNotification().Body);
 		}
 
 		private void SendNotification(string body)

@@ -16,6 +16,13 @@ namespace Velrenia
             _context = c;
         }
 
+        /// <summary>
+        /// The one the system uses when it creates the fragment again; the context is then its activity.
+        /// </summary>
+        public ParametreFragment()
+        {
+        }
+
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -26,7 +33,7 @@ namespace Velrenia
 
             // Index 0 is primary storage; index 1 exists only with secondary storage and is null
             // when that volume is unmounted.
-            Java.IO.File[] dirs = _context.GetExternalFilesDirs(null);
+            Java.IO.File[] dirs = (_context ?? Activity).GetExternalFilesDirs(null);
 
             // Entries and values stay parallel: "0" means phone memory, "1" the SD card.
             if (dirs != null && dirs.Length >= 2)

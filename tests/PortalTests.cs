@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using Velrenia.Activities;
 using Xunit;
 
 namespace Velrenia.Tests
@@ -74,6 +76,42 @@ namespace Velrenia.Tests
             foreach (string saved in new[] { ">test1<", ">secret1<", ">10042<", "name=\"loged\" value=\"true\"" }) Assert.Contains(saved, prefs);
         }
 
+        /// <summary>An address where nothing listens, or one of the portal's that answers but not as asked.</summary>
+        static string Broken(string address, string portal) => address.StartsWith("/") ? portal + address : address;
+
+        [Theory]
+        [InlineData("http://127.0.0.1:1")]
+        [InlineData("/app.getmodele.php?x=")]
+        public void Login_without_an_idgens_from_the_portal_stays_on_the_login_screen(string address)
+        {
+            var phone = new Phone();
+            string portal = Environment.GetEnvironmentVariable("MADACTYLO_LOGIN_URL");
+            Environment.SetEnvironmentVariable("MADACTYLO_LOGIN_URL", Broken(address, portal));
+            try { phone.Run("click connexion", "type identifiant test1", "type password secret1", "click buttoncon"); }
+            finally { Environment.SetEnvironmentVariable("MADACTYLO_LOGIN_URL", portal); }
+
+            Assert.StartsWith("== ConnexionActivity", phone.Screen);
+            Assert.Contains("toast: Identifiant ou mot de passe erroné.", phone.Screen);
+        }
+
+        [Theory]
+        [InlineData("http://127.0.0.1:1")]
+        [InlineData("/absent")]
+        public void Upload_screen_without_the_models_and_delays_says_so_and_goes_home(string address)
+        {
+            var phone = LoggedIn();
+            phone.Dictation("Morel 1 2 2026 12 0 0", 300);
+            FieldInfo site = typeof(UploadActivity.BackGroundTask).GetField("domainUrl", BindingFlags.NonPublic | BindingFlags.Static);
+            string portal = (string)site.GetValue(null);
+            site.SetValue(null, Broken(address, portal));
+            try { phone.Run("longclick dictees 0"); }
+            finally { site.SetValue(null, portal); }
+
+            Assert.Contains("-- dialog message \"Veuillez vérifier votre connexion internet et réessayer plus tard.\" [OK]", phone.Screen);
+            phone.Run("press OK");
+            Assert.StartsWith("== MainActivity", phone.Screen);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -98,6 +136,29 @@ namespace Velrenia.Tests
 
             phone.Run("press Retourner à l'accueil");
             Assert.StartsWith("== MainActivity", phone.Screen);
+            if (keep)
+            {
+                // Sent again, into the folder the server already has.
+                phone.Run("longclick dictees 0", "click upload");
+                Assert.Contains("-- dialog message \"Tous vos fichiers ont été envoyés.\"", phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void Upload_refused_by_the_FTP_server_says_so_at_once_and_keeps_the_recording()
+        {
+            var phone = LoggedIn();
+            string folder = phone.Dictation("Morel 1 2 2026 13 0 0", 300);
+            // The password changed on the portal since this login.
+            string prefs = Path.Combine(phone.Root, "data", Android.Runtime.Host.Package, "shared_prefs", "userPrefs.xml");
+            File.WriteAllText(prefs, File.ReadAllText(prefs).Replace(">secret1<", ">faux<"));
+
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            phone.Run("longclick dictees 0", "click upload");
+
+            Assert.Contains("-- dialog message \"Veuillez vérifier votre connexion internet et réessayer plus tard.\"", phone.Screen);
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0, 10);
+            Assert.True(File.Exists(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp")));
         }
 
         [Fact]

@@ -40,6 +40,10 @@ namespace Velrenia.Tests
         public void Push_message_shows_a_notification_that_opens_it_and_a_new_token_is_logged()
         {
             var phone = PortalTests.LoggedIn();
+            phone.Run("push");
+            Assert.StartsWith("== MainActivity", phone.Screen);
+            Assert.DoesNotContain("notification:", phone.Screen);
+
             phone.Run("push Votre dictée est prête");
             Assert.Contains("notification: Messager de Ma Dactylo: Votre dictée est prête", phone.Screen);
 

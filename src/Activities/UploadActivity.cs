@@ -142,6 +142,7 @@ namespace Velrenia.Activities
             }
             else
             {
+                utils = new Utils(this);
                 Intent myIntent = new Intent(this, typeof(ConnexionActivity));
                 myIntent.AddFlags(ActivityFlags.ClearTop);
                 myIntent.AddCategory(Intent.CategoryHome);
@@ -180,10 +181,10 @@ namespace Velrenia.Activities
 
             protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params)
             {
-                uploadDirectory(filesToUpload, uploadPath, directoryNameToUpload);
+                bool sent = uploadDirectory(filesToUpload, uploadPath, directoryNameToUpload);
                 Console.WriteLine("filetoupload=" + filesToUpload + " uploadpath=" + uploadPath + " directorynametoupload=" + directoryNameToUpload);
 
-                return "";
+                return sent ? "" : null;
             }
 
             static FtpWebRequest GetRequest(string uriString)
@@ -213,14 +214,16 @@ namespace Velrenia.Activities
                 Java.IO.File inputPath = new Java.IO.File(filesToUpload);
                 try
                 {
+                    // A failed upload takes the error path below instead of checking the server.
+                    if (result == null) throw new WebException("Envoi interrompu");
                     var bj = new CheckfileGroundTask(_context);
                     bj.Execute();
-                    _progressDialog.Hide();
+                    _progressDialog.Dismiss();
                 }
                 catch(Exception ex)
                 {
                     try {
-                        _progressDialog.Hide();
+                        _progressDialog.Dismiss();
                     }
                     catch(Exception ei) { }
                     if (path_son.Contains(".mp3"))
@@ -247,7 +250,7 @@ namespace Velrenia.Activities
                 _progressDialog.Progress = System.Convert.ToInt32(values[0]);
             }
 
-            private void uploadDirectory(string filesToUpload, string uploadPath, string directoryName)
+            private bool uploadDirectory(string filesToUpload, string uploadPath, string directoryName)
             {
                 string[] filess = Directory.GetFiles(filesToUpload, "*.*");
                 string[] subdirs = Directory.GetDirectories(filesToUpload);
@@ -260,8 +263,8 @@ namespace Velrenia.Activities
                         {
                             if (!CrossConnectivity.Current.IsConnected)
                             {
-                                Toast.MakeText(_context, "Vous n'êtes pas connecté à internet", ToastLength.Long).Show();
-                                return;
+                                ((Activity)_context).RunOnUiThread(() => Toast.MakeText(_context, "Vous n'êtes pas connecté à internet", ToastLength.Long).Show());
+                                return false;
                             }
                             var uploadFile = (FtpWebRequest)WebRequest.Create(uploadPath + "/" + System.IO.Path.GetFileName(files));
                             uploadFile.Credentials = new NetworkCredential(ftpUser, ftpPassword);
@@ -270,18 +273,18 @@ namespace Velrenia.Activities
                             uploadFile.UseBinary = true;
                             uploadFile.Method = WebRequestMethods.Ftp.UploadFile;
 
-                            var fs = System.IO.File.OpenRead(filesToUpload + "/" + System.IO.Path.GetFileName(files));
+                            using var fs = System.IO.File.OpenRead(filesToUpload + "/" + System.IO.Path.GetFileName(files));
 
                             byte[] filecontent = new byte[fs.Length];
                             fs.Read(filecontent, 0, filecontent.Length);
                             fs.Close();
 
-                            var requestStream = uploadFile.GetRequestStream();
+                            using var requestStream = uploadFile.GetRequestStream();
                             requestStream.Write(filecontent, 0, filecontent.Length);
                             requestStream.Close();
                             requestStream.Flush();
 
-                            FtpWebResponse uploadResponse = (FtpWebResponse)uploadFile.GetResponse();
+                            using FtpWebResponse uploadResponse = (FtpWebResponse)uploadFile.GetResponse();
                             var status = uploadResponse.StatusDescription;
                             var st = System.Convert.ToString(uploadResponse.StatusCode);
                             uploadResponse.Close();
@@ -289,12 +292,14 @@ namespace Velrenia.Activities
                             PublishProgress(i);
                             Console.WriteLine("status code==" + st);
                         }
+                        return true;
                     }
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("Exception ==" + ex);
                 }
+                return false;
             }
 
             bool createDirectory(string folder, string uploadPath)
@@ -305,7 +310,7 @@ namespace Velrenia.Activities
                 {
                     if (!CrossConnectivity.Current.IsConnected)
                     {
-                        Toast.MakeText(_context, "Vous n'êtes pas connecté à internet", ToastLength.Long).Show();
+                        ((Activity)_context).RunOnUiThread(() => Toast.MakeText(_context, "Vous n'êtes pas connecté à internet", ToastLength.Long).Show());
                         return false;
                     }
                     var requestDir = (FtpWebRequest)WebRequest.Create(uriString);
@@ -319,7 +324,8 @@ namespace Velrenia.Activities
                 }
                 catch (WebException ex)
                 {
-                    if (ex.Message.Contains("File exist"))
+                    // The server's reply ("550 File exists.") is in the response; the message may only give the code.
+                    if (ex.Message.Contains("File exist") || (ex.Response as FtpWebResponse)?.StatusDescription?.Contains("File exist") == true)
                     {
                         flag = true;
                     }
@@ -327,7 +333,7 @@ namespace Velrenia.Activities
                 catch (Exception e)
                 {
                     Convert.ToString(e);
-                    Toast.MakeText(_context, "Error creating directory ", ToastLength.Long).Show();
+                    ((Activity)_context).RunOnUiThread(() => Toast.MakeText(_context, "Error creating directory ", ToastLength.Long).Show());
                 }
                 return flag;
             }
@@ -360,51 +366,58 @@ namespace Velrenia.Activities
 
             protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params)
             {
-                using (var httpClient = new HttpClient())
+                try
                 {
-                    int dur = DureeToMinutes(UploadActivity.dur);
-                    var response = httpClient.GetAsync(domainUrl + "/app.getmodele.php?idgens=" + idgens2).Result;
-                    var second = httpClient.GetAsync(domainUrl + "/app.calculsec.php?idgens=" + idgens2+"&d="+dur+"&z="+nombre.ToString()).Result;
-
-
-                    if (response.IsSuccessStatusCode)
+                    using (var httpClient = new HttpClient())
                     {
-                        HttpContent responseContent = response.Content;
-                        HttpContent secondContent = second.Content;
+                        int dur = DureeToMinutes(UploadActivity.dur);
+                        var response = httpClient.GetAsync(domainUrl + "/app.getmodele.php?idgens=" + idgens2).Result;
+                        var second = httpClient.GetAsync(domainUrl + "/app.calculsec.php?idgens=" + idgens2+"&d="+dur+"&z="+nombre.ToString()).Result;
 
-                        var json = responseContent.ReadAsStringAsync().Result;
-                        var jsonsec = secondContent.ReadAsStringAsync().Result;
 
-                        JSONObject jsonModel = new JSONObject(json);
-                        JSONObject jsonSec = new JSONObject(jsonsec);
-                        string sec_normal = jsonSec.GetString("sec_normal");
-                        string sec_express = jsonSec.GetString("sec_express");
-                        liste_delais = new string[2];
-                        liste_delais[0] = "Normal: " + sec_normal;
-                        liste_delais[1] = "Express: " + sec_express;
-                        try
+                        if (response.IsSuccessStatusCode)
                         {
-                            JSONObject jsonObject2 = jsonModel.GetJSONObject("modeles");
+                            HttpContent responseContent = response.Content;
+                            HttpContent secondContent = second.Content;
 
+                            var json = responseContent.ReadAsStringAsync().Result;
+                            var jsonsec = secondContent.ReadAsStringAsync().Result;
 
-                            idList = getJsonObjectList(jsonObject2);
-
-
-                            modellist = new string[this.idList.Count + 1];
-                            modellist[0] = "--Aucun--";
-                            for (int i = 0; i < this.idList.Count; i++)
+                            JSONObject jsonModel = new JSONObject(json);
+                            JSONObject jsonSec = new JSONObject(jsonsec);
+                            string sec_normal = jsonSec.GetString("sec_normal");
+                            string sec_express = jsonSec.GetString("sec_express");
+                            liste_delais = new string[2];
+                            liste_delais[0] = "Normal: " + sec_normal;
+                            liste_delais[1] = "Express: " + sec_express;
+                            try
                             {
-                                string titre = this.idList[i].GetString("titre");
-                                modellist[i + 1] = titre;
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            modellist = new string[this.idList.Count + 1];
-                            modellist[0] = "--Aucun--";
-                        }
+                                JSONObject jsonObject2 = jsonModel.GetJSONObject("modeles");
 
+
+                                idList = getJsonObjectList(jsonObject2);
+
+
+                                modellist = new string[this.idList.Count + 1];
+                                modellist[0] = "--Aucun--";
+                                for (int i = 0; i < this.idList.Count; i++)
+                                {
+                                    string titre = this.idList[i].GetString("titre");
+                                    modellist[i + 1] = titre;
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                modellist = new string[this.idList.Count + 1];
+                                modellist[0] = "--Aucun--";
+                            }
+
+                        }
                     }
+                }
+                catch (Exception)
+                {
+                    // No answer, or not the expected one: modellist stays null and the screen says so.
                 }
 
 
@@ -414,7 +427,17 @@ namespace Velrenia.Activities
             protected override void OnPostExecute(Java.Lang.Object result)
             {
                 base.OnPostExecute(result);
-                _progressDialog.Hide();
+                _progressDialog.Dismiss();
+                if (modellist == null)
+                {
+                    new Android.App.AlertDialog.Builder(_context)
+       .SetMessage("Veuillez vérifier votre connexion internet et réessayer plus tard.")
+       .SetPositiveButton("OK", (sender, args) =>
+        {
+            UploadActivity.utils.Home();
+        }).SetCancelable(false).Show();
+                    return;
+                }
 
                 worldlist = new ArrayAdapter(_context, Android.Resource.Layout.SimpleSpinnerItem, modellist);
                 delais = new ArrayAdapter(_context, Android.Resource.Layout.SimpleSpinnerItem, liste_delais);
@@ -459,10 +482,12 @@ namespace Velrenia.Activities
         {
             private ProgressDialog _progressDialog;
             private Context _context;
+            private int essai;
 
-            public CheckfileGroundTask(Context context)
+            public CheckfileGroundTask(Context context, int essai = 0)
             {
                 _context = context;
+                this.essai = essai;
             }
 
 
@@ -477,13 +502,15 @@ namespace Velrenia.Activities
 
             protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params)
             {
-                return Checkuploaded();
+                // A new check waits a second, and after ten the upload counts as failed.
+                if (essai > 0) System.Threading.Thread.Sleep(1000);
+                return essai <= 10 ? Checkuploaded() : null;
             }
 
             protected override void OnPostExecute(Java.Lang.Object result)
             {
                 base.OnPostExecute(result);
-                _progressDialog.Hide();
+                _progressDialog.Dismiss();
                 if (result == null)
                 {
                     if (path_son.Contains(".mp3"))
@@ -521,7 +548,7 @@ namespace Velrenia.Activities
                             //fichier manquant
                             Console.Write("Fichier manquant.");
                             //relancer la verification
-                            var bj = new CheckfileGroundTask(_context);
+                            var bj = new CheckfileGroundTask(_context, essai + 1);
                             bj.Execute();
                         }
                         else
@@ -554,7 +581,7 @@ namespace Velrenia.Activities
                     {
                         Console.Write("fichier introuvable dans le serveur");
                         //relancer la verification
-                        var bj = new CheckfileGroundTask(_context);
+                        var bj = new CheckfileGroundTask(_context, essai + 1);
                         bj.Execute();
                     }
                 }

@@ -194,6 +194,7 @@ namespace Velrenia.Helper
             mmr.SetDataSource(data_source);
 
             duration = mmr.ExtractMetadata(MetadataKey.Duration);
+            mmr.Release();
 
             if (duration != null)
             {
@@ -217,6 +218,7 @@ namespace Velrenia.Helper
             mmr.SetDataSource(data_source);
 
             duration = mmr.ExtractMetadata(MetadataKey.Duration);
+            mmr.Release();
 
             if (duration != null)
             {

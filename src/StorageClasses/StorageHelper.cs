@@ -43,13 +43,13 @@ namespace Velrenia.StorageClasses
         }
 
         /// <summary>
-        /// Keeps every /storage entry except the exact paths listed. Since "usbotg" has no prefix,
-        /// it only matches an entry with exactly that path.
+        /// Keeps every /storage entry except the exact paths listed: the emulated storage and a
+        /// USB OTG volume.
         /// </summary>
         public List<StorageModel> GetPhoneStorages()
         {
             List<StorageModel> Dir = GetAllDirs();
-            string[] invalidPaths = new string[] { "/storage/emulated", "usbotg" };
+            string[] invalidPaths = new string[] { "/storage/emulated", "/storage/usbotg" };
             List<StorageModel> AvailablrDir = new List<StorageModel>();
             for (int counter = 0; counter < Dir.Count; counter++)
             {

@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Firebase.Messaging, Iid and Crash: the device's "push" delivers a message
-// to the app's service for com.google.firebase.MESSAGING_EVENT, "token" a new token to the one for
+// to the app's service for com.google.firebase.MESSAGING_EVENT (with no text, a data-only message,
+// which has no notification payload), "token" a new token to the one for
 // com.google.firebase.INSTANCE_ID_EVENT; FirebaseCrash prints to the log.
 using System;
 using Android.App;
@@ -18,7 +19,7 @@ namespace Firebase.Messaging
     {
         readonly Notification notification;
 
-        internal RemoteMessage(string body) { notification = new Notification(body); }
+        internal RemoteMessage(string body) { notification = body.Length > 0 ? new Notification(body) : null; }
 
         public Notification GetNotification() => notification;
 
