@@ -55,8 +55,10 @@ namespace Velrenia
             builder.SetNegativeButton("Annuler", (senderAlert, args) =>
             {
                 Toast.MakeText(this, "Annulé!", ToastLength.Short).Show();
+                Finish();
             });
 
+            builder.SetCancelable(false);
             builder.Create().Show();
 
             txtTimer = FindViewById<TextView>(Resource.Id.txttimer);
@@ -67,15 +69,17 @@ namespace Velrenia
 
             _start.Click += (sender, e) =>
             {
+                heure = minute = seconde = 0;
                 timer = new System.Timers.Timer();
                 this.timer.Interval = 1000;
                 this.timer.Elapsed += Timer_Elapsed;
                 this.timer.Start();
 
-                Directory.CreateDirectory(path);
-                path = path + "/" + fname + ".3gpp";
+                Directory.CreateDirectory(defaultpath + "/" + fname);
+                path = defaultpath + "/" + fname + "/" + fname + ".3gpp";
                 _stop.Enabled = !_stop.Enabled;
                 _start.Enabled = !_start.Enabled;
+                _player.Reset();
                 _recorder.SetAudioSource(AudioSource.Mic);
                 _recorder.SetOutputFormat(OutputFormat.ThreeGpp);
                 _recorder.SetAudioEncoder(AudioEncoder.AmrNb);
@@ -128,7 +132,7 @@ namespace Velrenia
             _player.Completion += (sender, e) =>
             {
                 _player.Reset();
-                _start.Enabled = !_start.Enabled;
+                _start.Enabled = true;
             };
         }
 

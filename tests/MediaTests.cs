@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Android.Runtime;
 using Velrenia.Activities;
 using Velrenia.Helper;
@@ -7,6 +8,7 @@ using Xunit;
 
 namespace Velrenia.Tests
 {
+    [Collection("portal")]
     public class MediaTests
     {
         static void Near(int expected, int actual, int tolerance) =>
@@ -16,6 +18,9 @@ namespace Velrenia.Tests
 
         /// <summary>The recording timer's "HH MM SS" in the name of the segment's one photo, as the shoot button named it.</summary>
         static string Shot(string folder) => Path.GetFileNameWithoutExtension(Utils.All_Image(folder).Single()).Split('-')[1];
+
+        /// <summary>No more timers tick in the process than before: what the app started, it stopped.</summary>
+        static void NoTimerLeftSince(long timers) => Assert.InRange(Timer.ActiveCount, 0, timers);
 
         // The timers read the clock once a second, so a load on the machine may move a reading by a second: the tests
         // read the photo's time from its name and look at playback once a second has passed since that time.
@@ -97,12 +102,28 @@ namespace Velrenia.Tests
             var phone = new Phone();
             phone.Run("click dictaphone", "type dialog Martin", "press OK", "click start", "wait 1.5", "click stop");
 
-            string folder = Folder(phone);
-            int recorded = Phone.Duration(Path.Combine(folder, Path.GetFileName(folder) + ".3gpp"));
+            string folder = Folder(phone), file = Path.Combine(folder, Path.GetFileName(folder) + ".3gpp");
+            int recorded = Phone.Duration(file);
             Assert.InRange(recorded, 1500, 3500);
             Assert.Contains("start: ImageButton\n", phone.Screen);
-            phone.Run("wait " + (recorded / 1000 + 1));
-            Assert.Contains("start: ImageButton (disabled)", phone.Screen);
+
+            // Again while it plays: the new take stops the playback and replaces the file.
+            phone.Run("click start", "wait 0.5", "click stop");
+            Assert.Equal(new[] { file }, Directory.GetFileSystemEntries(folder));
+            Assert.InRange(Phone.Duration(file), 400, 1400);
+            phone.Run("wait 2");
+            Assert.Contains("start: ImageButton\n", phone.Screen);
+        }
+
+        [Fact]
+        public void Dictaphone_asks_for_the_name_until_answered_and_Annuler_goes_home()
+        {
+            var phone = new Phone();
+            phone.Run("click dictaphone", "back");
+            Assert.Contains("-- dialog \"Nom du client:\"", phone.Screen);
+
+            phone.Run("press Annuler");
+            Assert.StartsWith("== MainActivity", phone.Screen);
         }
 
         [Fact]
@@ -149,6 +170,26 @@ namespace Velrenia.Tests
             Assert.Contains("imageView2: ImageView image sablier_animation_5_rond", phone.Screen);
             phone.Run("wait 2");
             Assert.Contains("imageView2: ImageView image Gros-00 00 02.jpg", phone.Screen);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Players_stop_playing_and_their_timers_while_covered_and_once_left(bool photo)
+        {
+            var phone = PortalTests.LoggedIn();
+            phone.Dictation("Blanc 1 2 2026 10 0 0", 3000, false, photo ? new[] { "Blanc-00 00 01.jpg" } : new string[0]);
+            long timers = Timer.ActiveCount;
+
+            phone.Run("select dictees 0", "wait 1.2", "push Bonjour", "notification");
+            Assert.StartsWith("== NotificationShow", phone.Screen);
+            NoTimerLeftSince(timers);
+
+            phone.Run("back", "wait 1.2");
+            Assert.Matches("txtime: TextView \"00:0[12]\"", phone.Screen);
+            phone.Run("back");
+            Assert.StartsWith("== MainActivity", phone.Screen);
+            NoTimerLeftSince(timers);
         }
 
         [Fact]

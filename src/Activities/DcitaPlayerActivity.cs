@@ -99,7 +99,7 @@ namespace Velrenia.Activities
 
         public void UpdateProcessBar()
         {
-            // A new timer is made on each call, and earlier timers are not stopped here.
+            // A new timer is made on each call, and OnStop and Back dispose it.
             timer = new System.Timers.Timer();
             //indique le periode de rafraichissement s
             timer.Interval = 1000;
@@ -109,13 +109,12 @@ namespace Velrenia.Activities
                 currentP = player.CurrentPosition;
                 maxDu = player.Duration;
 
-                // The timer fires on a thread pool thread, while only the text update is
-                // marshalled through RunOnUiThread.
-                VideoProgressBar.Progress = currentP;
-                VideoProgressBar.Max = maxDu;
-
+                // The timer fires on a thread pool thread, so the views are changed through
+                // RunOnUiThread.
                 RunOnUiThread(() =>
                 {
+                    VideoProgressBar.Max = maxDu;
+                    VideoProgressBar.Progress = currentP;
 
                     // Integer division drops milliseconds, so 65999 ms shows as "01:05".
                     string tim = DateUtils.FormatElapsedTime((long)(currentP / 1000));
@@ -281,15 +280,31 @@ namespace Velrenia.Activities
             return BitmapFactory.DecodeFile(filepath, o2);
         }
 
+        protected override void OnStop()
+        {
+            base.OnStop();
+            // OnStart starts the media and its timer again.
+            timer?.Dispose();
+            player?.Stop();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            player?.Release();
+        }
+
         public override void OnBackPressed()
         {
             // Stop, then Release to free the native player, before going home. The player must not
-            // be used after this.
+            // be used after this, so the timer that reads it goes first.
+            timer.Dispose();
             if (player != null)
             {
                 player.Stop();
                 player.Release();
                 player.Dispose();
+                player = null;
             }
             utils.Home();
 

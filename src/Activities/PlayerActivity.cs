@@ -98,7 +98,7 @@ namespace Velrenia.Activities
         }
         public void UpdateProcessBar()
         {
-            // Each StartMedia makes another timer, and earlier ones keep ticking.
+            // Each StartMedia makes a timer, which OnStop and Back dispose.
             timer = new System.Timers.Timer();
 
             //1000 ms=1 s,indique le periode de rafraichissement
@@ -106,17 +106,17 @@ namespace Velrenia.Activities
             timer.Interval = 1000;
 
             timer.Enabled = true;
-            // Elapsed runs off the UI thread, and only the text change goes through RunOnUiThread.
+            // Elapsed runs off the UI thread, so the views are changed through RunOnUiThread.
             timer.Elapsed += (object sender, ElapsedEventArgs e) =>
             {
                 currentP = player.CurrentPosition;
                 maxDu = player.Duration;
 
-                VideoProgressBar.Progress = currentP;
-                VideoProgressBar.Max = maxDu;
-
                 RunOnUiThread(() =>
                 {
+                    VideoProgressBar.Max = maxDu;
+                    VideoProgressBar.Progress = currentP;
+
                     // currentP is in milliseconds, and dividing by 1000 gives whole seconds for
                     // the "MM:SS" or "H:MM:SS" text.
                     txtimer.Text = DateUtils.FormatElapsedTime((long)(currentP / 1000));
@@ -200,15 +200,30 @@ namespace Velrenia.Activities
 
 
 
+        protected override void OnStop()
+        {
+            base.OnStop();
+            // OnStart starts the media and its timer again.
+            timer?.Dispose();
+            player?.Stop();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            player?.Release();
+        }
+
         public override void OnBackPressed()
         {
-            // Stop and Release free the native player. Any later timer tick touching it would
-            // fail.
+            // Stop and Release free the native player, so the timer that reads it goes first.
+            timer.Dispose();
             if (player != null)
             {
                 player.Stop();
                 player.Release();
                 player.Dispose();
+                player = null;
             }
             utils.Home();
         }
