@@ -216,6 +216,7 @@ namespace Velrenia
                         int currentpositionmedia = player.CurrentPosition;
                         int durationmedia = player.Duration;
                         player.Release();
+                        timer_player.Dispose();
 
 
 
@@ -274,7 +275,7 @@ namespace Velrenia
 
 
                                 RunOnUiThread(() => {
-                                progressDialog.Hide();
+                                progressDialog.Dismiss();
                             });
                                 RecordorPause();
 
@@ -320,7 +321,7 @@ namespace Velrenia
                                 RecordorPause();
                                 LoadingLayout.Visibility = Android.Views.ViewStates.Invisible;
 
-                            }).Show();
+                            }).SetCancelable(false).Show();
                         }
                         else
                         {
@@ -456,8 +457,6 @@ namespace Velrenia
                         fromPlaying = true;
                         if (fromRecording)
                         {
-                            stopped = true;
-
                             if (_recorder != null)
                             {
                                 _recorder.Stop();
@@ -524,24 +523,25 @@ namespace Velrenia
                                 // The timer is paused while dragging so its tick does not
                                 // overwrite the thumb position. On release the player seeks to the
                                 // chosen millisecond.
+                                // After stop, the timer is gone and the bar no longer moves the player.
+                                if (timer_player == null) return;
                                 timer_player.Enabled = false;
                             };
 
                             VideoProgressBar.StopTrackingTouch += (object sender, SeekBar.StopTrackingTouchEventArgs ae) =>
                             {
+                                if (timer_player == null) return;
                                 timer_player.Enabled = true;
                                 player.SeekTo(ae.SeekBar.Progress);
                             };
                             StartMedia(audiourl); // le player qui execute le media
                         }
-
-
-
-
-
-                        // After the first entry into playback, later taps only toggle pause and
-                        // resume on the same player.
-                        PlayorPauseMedia(ref player);
+                        // The first entry into playback starts once the player is prepared; later
+                        // taps only toggle pause and resume on the same player.
+                        else
+                        {
+                            PlayorPauseMedia(ref player);
+                        }
 
 
 
@@ -606,6 +606,7 @@ namespace Velrenia
                 _recorder.Dispose();
                 _recorder = null;
             }
+            player?.Release();
            
 
 

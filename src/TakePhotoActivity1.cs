@@ -125,6 +125,7 @@ namespace Velrenia
                     int current = player.CurrentPosition;
                     int total = player.Duration;
                     player.Release();
+                    timer_player.Dispose();
                     audiourl = path + "/" + index_temp.ToString() + ".3gpp";
                     seconde = currentP / 1000;
                     String h = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
@@ -157,7 +158,7 @@ namespace Velrenia
                             index_temp++;
                             RunOnUiThread(() =>
                             {
-                                progressDialog.Hide();
+                                progressDialog.Dismiss();
                             }
                             );
                             RecordorPause();
@@ -187,7 +188,12 @@ namespace Velrenia
                             index_temp++;
                             RecordorPause();
                             loadingLayout.Visibility = ViewStates.Invisible;
-                        }).Show();
+                        }).SetCancelable(false).Show();
+                    }
+                    else
+                    {
+                        RecordorPause();
+                        loadingLayout.Visibility = ViewStates.Invisible;
                     }
                 }
                 else
@@ -233,7 +239,7 @@ namespace Velrenia
                     // The merged file is named after the folder, fname.3gpp. The upload extra
                     // "path_son" expects this same path.
                     AVideoMerge.mergeMediaFiles(true, data, path + "/" + fname + ".3gpp");
-                    newvideolength = utils.duratioMillis(audiourl);
+                    newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp");
                     // Milliseconds added since the cut. Example: 60000 before and 75000 after
                     // shift the z photos by 15 seconds, since the division by 1000 truncates to
                     // whole seconds.
@@ -288,7 +294,6 @@ namespace Velrenia
                 // toggles pause on the existing player.
                 if (fromRecording)
                 {
-                    stopped = true;
                     if (_recorder != null)
                     {
                         _recorder.Stop();
@@ -332,19 +337,26 @@ namespace Velrenia
                     // position. StopTrackingTouch seeks and resumes.
                     VideoProgressBar.StartTrackingTouch += (object sender, SeekBar.StartTrackingTouchEventArgs aa) =>
                     {
+                        // After stop, the timer is gone and the bar no longer moves the player.
+                        if (timer_player == null) return;
                         timer_player.Enabled = false;
 
                     };
                     VideoProgressBar.StopTrackingTouch += (object sender, SeekBar.StopTrackingTouchEventArgs aa) =>
 
                  {
+                     if (timer_player == null) return;
                      timer_player.Enabled = true;
                      player.SeekTo(aa.SeekBar.Progress);
 
                  };
                     StartMedia(audiourl);
                 }
-                PlayorPauseMedia(ref player);
+                // The first press after recording plays once the player is prepared.
+                else
+                {
+                    PlayorPauseMedia(ref player);
+                }
                 fromRecording = false;
             };
             if (IsThereAnAppToTakePictures())
@@ -376,6 +388,7 @@ namespace Velrenia
                 _recorder.Dispose();
                 _recorder = null;
             }
+            player?.Release();
         }
         private void CreateDirectoryForPictures()
         {
@@ -487,7 +500,7 @@ namespace Velrenia
                 }
                 string[] data = Utils.All_Audio(defaultpath + "/" + fname);
                 AVideoMerge.mergeMediaFiles(true, data, path + "/" + fname + ".3gpp");
-                newvideolength = utils.duratioMillis(audiourl);
+                newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp");
                 int decalage = (newvideolength - lastaudiolength);
                 if (ZimagePaths.Count > 0)
                 {

@@ -56,7 +56,7 @@ namespace Velrenia.Tests
             phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.5", "click recording_shoot_button");
             string folder = Folder(phone), name = Path.GetFileName(folder), shot = Shot(folder);
             phone.Run("wait 3", "click recording_shoot_button", "wait 0.5", "click recording_play_pause_button", "click player_play_pause_button",
-                "wait 3.5", "click player_play_pause_button", "click recording_play_pause_button");
+                "wait 3.5", "click player_play_pause_button", "click recording_play_pause_button", "back");
             Assert.Contains("[Ecraser] [Décaler]", phone.Screen);
 
             phone.Run("press Ecraser");
@@ -94,6 +94,19 @@ namespace Velrenia.Tests
             phone.Run("click player_play_pause_button", "wait 3", "click recording_play_pause_button", "wait 1.5", "click recording_stop_button");
             Assert.Equal(name + ".3gpp", Path.GetFileName(Utils.All_Audio(folder).Single()));
             Assert.InRange(Phone.Duration(Path.Combine(folder, name + ".3gpp")) - first, 1000, 2500);
+        }
+
+        [Fact]
+        public void Back_during_a_second_playback_merges_the_photo_dictation_and_stops_its_timers()
+        {
+            var phone = new Phone();
+            long timers = Timer.ActiveCount;
+            phone.Run("click dictee_photo", "type dialog Petit", "press OK", "wait 1.2", "click recording_play_pause_button", "click player_play_pause_button",
+                "wait 2", "click recording_play_pause_button", "wait 1", "click recording_play_pause_button", "click player_play_pause_button", "wait 0.5", "back", "wait 2.5");
+
+            string folder = Folder(phone);
+            Assert.Equal(new[] { Path.GetFileName(folder) + ".3gpp" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+            NoTimerLeftSince(timers);
         }
 
         [Fact]
