@@ -124,6 +124,8 @@ namespace Velrenia
 
                 IContainer outputContainer = new DefaultMp4Builder().Build(resultVideoMovie);
                 var randomAccessFile = new RandomAccessFile(string.Format(targetFile), "rw");
+                // "rw" keeps what the file held; a longer old file would leave its tail behind.
+                randomAccessFile.SetLength(0);
                 FileChannel fc = randomAccessFile.Channel;
                 outputContainer.WriteContainer(fc);
                 fc.Close();
@@ -209,6 +211,7 @@ namespace Velrenia
             outputContainer2.WriteContainer(fc7);
             fc7.Close();
             fos.Close();
+            randomAccessFile.Close();
         }
 
         static double correctTimeToSyncSample(ITrack track, double cutHere, bool next)

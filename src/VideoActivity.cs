@@ -166,6 +166,7 @@ namespace Velrenia
 						int duration = player.Duration;
 
 						player.Release();
+						timer_player.Dispose();
 						videourl = path + "/" + index_temp + ".mp4";
 
 
@@ -211,12 +212,13 @@ namespace Velrenia
 								RecordorPause(ref camera);
 								loadingLayout.Visibility = ViewStates.Invisible;
 							});
+							optionsBuilder.SetCancelable(false);
 							_dialog01 = optionsBuilder.Show();
 						}
 						else
 						{
 							RecordorPause(ref camera);
-
+							loadingLayout.Visibility = ViewStates.Invisible;
 						}
 					}
 					else
@@ -232,7 +234,8 @@ namespace Velrenia
 							zoomSeekbar.Max = maxZoom;
 							zoomSeekbar.ProgressChanged += (h, s) =>
 							{
-								if (parameters.IsZoomSupported)
+								// The camera is released and null while recording is paused.
+								if (parameters.IsZoomSupported && camera != null)
 								{
 
 									parameters.Zoom = zoomSeekbar.Progress;
@@ -266,6 +269,7 @@ namespace Velrenia
 						timer_player.Dispose();
 						timer_player = null;
 					}
+					player?.Release();
 					if (_recorder != null)
 					{
 						_recorder.Stop();
@@ -387,12 +391,15 @@ namespace Velrenia
 							// The progress timer is paused while the user drags, so its ticks
 							// don't overwrite the thumb position. On release the player seeks to
 							// the chosen millisecond.
+							// After stop, the timer is gone and the bar no longer moves the player.
+							if (timer_player == null) return;
 							timer_player.Enabled = false;
 						};
 
 
 						VideoProgressBar.StopTrackingTouch += (object sender, SeekBar.StopTrackingTouchEventArgs touchArgs) =>
 						{
+							if (timer_player == null) return;
 							timer_player.Enabled = true;
 							player.SeekTo(touchArgs.SeekBar.Progress);
 						};
@@ -400,10 +407,12 @@ namespace Velrenia
 
 						StartMedia(videourl);
 					}
-
-					// On the first press after recording, StartMedia has already begun playback
-					// asynchronously. This toggle then acts on the freshly reset player.
-					PlayorPauseMedia(ref player);
+					// On the first press after recording, StartMedia plays once the player is
+					// prepared; later presses toggle pause.
+					else
+					{
+						PlayorPauseMedia(ref player);
+					}
 					fromRecording = false;
 				};
 
@@ -433,6 +442,7 @@ namespace Velrenia
 				_recorder.Dispose();
 				_recorder = null;
 			}
+			player?.Release();
 		}
 
 		public override void OnBackPressed()

@@ -93,6 +93,8 @@ namespace Velrenia
 
         MediaRecorder _recorder;
 
+        Camera camera;
+
         public SeekBar zoomSeekbar;
         ImageButton _recording_play_pause_button;
         RelativeLayout _layoutcompteur;
@@ -179,9 +181,9 @@ namespace Velrenia
 
             _player_play_pause_button = FindViewById<ImageButton>(Resource.Id.player_button_play_pause_Image);
 
-            // The camera is opened once here. The record and stop handlers capture this local, and
+            // The camera is opened once here. The record and stop handlers use this field, and
             // RecordorPause swaps it through ref, closing and reopening it across pauses.
-            Camera camera = Camera.Open();
+            camera = Camera.Open();
             camera.SetDisplayOrientation(90);
 
             monitor = FindViewById<ProgressBar>(Resource.Id.micMonitor);
@@ -210,6 +212,7 @@ namespace Velrenia
                     var duration = player.Duration;
 
                     player.Release();
+                    timer_player.Dispose();
 
                     videourl = path + "/" + index_temp + ".mp4";
 
@@ -273,12 +276,14 @@ namespace Velrenia
 
                         });
 
+                        dialog.SetCancelable(false);
                         _dialog01 = dialog.Show();
 
                     }
                     else
                     {
                         RecordorPause(ref camera);
+                        loadingLayout.Visibility = ViewStates.Invisible;
                     }
 
                 }
@@ -288,7 +293,7 @@ namespace Velrenia
                 }
 
                 // Zoom is wired on every record press, so each press adds another ProgressChanged
-                // handler. All of them write to the same parameters object.
+                // handler. Each sets the zoom of the camera open at the time, and none while it is released.
                 if (camera != null)
                 {
                     Android.Hardware.Camera.Parameters parameters = camera.GetParameters();
@@ -297,7 +302,7 @@ namespace Velrenia
                     zoomSeekbar.Max = maxZoom;
                     zoomSeekbar.ProgressChanged += (s, e) =>
                      {
-                         if (parameters.IsZoomSupported)
+                         if (parameters.IsZoomSupported && camera != null)
                          {
                              parameters.Zoom = zoomSeekbar.Progress;
                              camera.SetParameters(parameters);
@@ -475,11 +480,14 @@ namespace Velrenia
                     // fight the thumb. On release, playback seeks to the chosen millisecond.
                     VideoProgressBar.StartTrackingTouch += (object sender, SeekBar.StartTrackingTouchEventArgs e) =>
                     {
+                        // After stop, the timer is gone and the bar no longer moves the player.
+                        if (timer_player == null) return;
                         timer_player.Enabled = false;
                     };
 
                     VideoProgressBar.StopTrackingTouch += (object sender, SeekBar.StopTrackingTouchEventArgs e) =>
                     {
+                        if (timer_player == null) return;
                         timer_player.Enabled = true;
 
                     player.SeekTo(e.SeekBar.Progress);
@@ -491,8 +499,11 @@ namespace Velrenia
 
 
                 }
-
-                PlayorPauseMedia(ref player);
+                // The first press after recording plays once the player is prepared.
+                else
+                {
+                    PlayorPauseMedia(ref player);
+                }
 
                 fromRecording = false;
             };
@@ -509,6 +520,8 @@ namespace Velrenia
                 _recorder.Dispose();
                 _recorder = null;
             }
+            camera?.Release();
+            player?.Release();
 
         }
 

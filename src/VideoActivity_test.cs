@@ -75,6 +75,8 @@ namespace Velrenia
 
         Utils utils;
 
+        Android.Hardware.Camera camera;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -122,9 +124,9 @@ namespace Velrenia
                 _stop = FindViewById<ImageButton>(Resource.Id.stoprecording);
                 _player_play_pause_button = FindViewById<ImageButton>(Resource.Id.playpausebutton);
 
-                // This camera instance is captured by the click handlers and passed by ref to
-                // RecordorPause, which reopens it after a pause.
-                Android.Hardware.Camera camera = Android.Hardware.Camera.Open();
+                // This camera is used by the click handlers and passed by ref to RecordorPause,
+                // which reopens it after a pause.
+                camera = Android.Hardware.Camera.Open();
                 // Rotates the preview 90 degrees to match the portrait-locked activity.
                 camera.SetDisplayOrientation(90);
 
@@ -154,6 +156,7 @@ namespace Velrenia
                         int temp_duration = player.Duration;
 
                         player.Release();
+                        timer_player.Dispose();
 
                         videourl = path + "/" + index_temp + ".mp4";
                         // Restarts the recording counter from the playback position, in whole
@@ -352,11 +355,14 @@ namespace Velrenia
                         {
                             // The periodic update is paused while the user drags, so it does not
                             // move the thumb under their finger.
+                            // After stop, the timer is gone and the bar no longer moves the player.
+                            if (timer_player == null) return;
                             timer_player.Enabled = false;
                         };
 
                         VideoProgressBar.StopTrackingTouch += (object sender, SeekBar.StopTrackingTouchEventArgs touchArgs) =>
                          {
+                             if (timer_player == null) return;
                              timer_player.Enabled = true;
                              // The seek bar's range is in milliseconds, so Progress can be passed
                              // to SeekTo directly.
@@ -364,10 +370,12 @@ namespace Velrenia
                          };
                         StartMedia(videourl);
                     }
-
-                    // Reached on every play click; the first click after recording has just
-                    // prepared the player in StartMedia.
-                    PlayorPauseMedia(ref player);
+                    // The first click after recording plays once StartMedia has prepared the
+                    // player; later clicks toggle pause.
+                    else
+                    {
+                        PlayorPauseMedia(ref player);
+                    }
                     fromRecording = false;
                 };
 
@@ -394,6 +402,8 @@ namespace Velrenia
                 _recorder.Dispose();
                 _recorder = null;
             }
+            camera?.Release();
+            player?.Release();
         }
 
         //dialog for backpressed
@@ -475,12 +485,18 @@ namespace Velrenia
                 _recorder.SetCamera(camera);
                 _recorder.SetVideoSource(VideoSource.Camera);
                 _recorder.SetAudioSource(AudioSource.Mic);
-                _recorder.SetOutputFormat(OutputFormat.Default);
-                _recorder.SetVideoEncoder(VideoEncoder.Mpeg4Sp);
-                _recorder.SetAudioEncoder(AudioEncoder.Default);
-                // SetProfile overrides the output format and encoders set just above with the
-                // values from the high-quality camcorder profile.
-                _recorder.SetProfile(CamcorderProfile.Get(CamcorderQuality.High));
+                // SetProfile sets the output format and encoders itself, and may not follow
+                // SetOutputFormat, so those are set one by one only without the profile.
+                if (CamcorderProfile.HasProfile(CamcorderQuality.High))
+                {
+                    _recorder.SetProfile(CamcorderProfile.Get(CamcorderQuality.High));
+                }
+                else
+                {
+                    _recorder.SetOutputFormat(OutputFormat.Default);
+                    _recorder.SetVideoEncoder(VideoEncoder.Mpeg4Sp);
+                    _recorder.SetAudioEncoder(AudioEncoder.Default);
+                }
 
                 // The file is created first, so SetOutputFile has an existing path.
                 utils.creer(videourl);

@@ -155,6 +155,23 @@ namespace Velrenia.Tests
         }
 
         [Fact]
+        public void Video_dictation_plays_back_records_again_at_the_end_and_stop_ends_the_playback()
+        {
+            var phone = new Phone();
+            long timers = Timer.ActiveCount;
+            phone.Run("click dictee_video", "type dialog Leroy", "press OK", "click recording_play_pause_button", "wait 1.2", "click recording_play_pause_button",
+                "seek zoom_seekbar 3", "click player_play_pause_button", "wait 2.5");
+            Assert.Contains("timer_playing: TextView \"00:01\"", phone.Screen);
+
+            phone.Run("click recording_play_pause_button");
+            Assert.Contains("LoadingLayout: RelativeLayout (hidden)", phone.Screen);
+            Assert.Contains("recording_play_pause_button: ImageButton image ic_pause", phone.Screen);
+
+            phone.Run("wait 1", "click recording_play_pause_button", "click player_play_pause_button", "wait 0.5", "click stop_button");
+            NoTimerLeftSince(timers);
+        }
+
+        [Fact]
         public void Player_plays_pauses_and_seeks_a_dictation_from_the_home_list()
         {
             var phone = new Phone();
@@ -248,10 +265,13 @@ namespace Velrenia.Tests
             string folder = Directory.CreateTempSubdirectory().FullName;
             Phone.Record(Path.Combine(folder, "1.3gpp"), 600);
             Phone.Record(Path.Combine(folder, "2.3gpp"), 900);
+            string merged = Path.Combine(folder, "all.mp4");
+            File.WriteAllBytes(merged, new byte[100000]); // a longer file from before in its place
 
-            Assert.True(AVideoMerge.mergeMediaFiles(true, Utils.All_Audio(folder), Path.Combine(folder, "all.mp4")));
+            Assert.True(AVideoMerge.mergeMediaFiles(true, Utils.All_Audio(folder), merged));
 
-            Assert.Equal(Utils.All_Audio(folder).Sum(Phone.Duration), Phone.Duration(Path.Combine(folder, "all.mp4")));
+            Assert.Equal(Utils.All_Audio(folder).Sum(Phone.Duration), Phone.Duration(merged));
+            Assert.InRange(new FileInfo(merged).Length, 1, 10000);
         }
 
         [Fact]

@@ -181,6 +181,14 @@ namespace Java.IO
 
         public Java.Nio.Channels.FileChannel Channel =>
             new Java.Nio.Channels.FileChannel(new FileStream(name, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete));
+
+        public void SetLength(long newLength)
+        {
+            using var file = new FileStream(name, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
+            file.SetLength(newLength);
+        }
+
+        public void Close() { }
     }
 }
 
