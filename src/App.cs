@@ -5,8 +5,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Java.IO;
-using Android.Runtime;
-using Android.Content;
 using Android.Graphics;
 
 namespace Velrenia
