@@ -75,7 +75,7 @@ namespace Velrenia
             paused = false;
             stopped = false;
             isRecording = false;
-            ISharedPreferences pref = GetSharedPreferences("userPrefs", 0);
+            ISharedPreferences pref = GetSharedPreferences("userPrefs", FileCreationMode.Private);
             bool logged = pref.GetBoolean("loged", false);
             clientname = nomclient;
             // The date parts are not zero-padded. The name is used as the folder, the merged file
