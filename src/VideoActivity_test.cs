@@ -576,7 +576,7 @@ namespace Velrenia
                 {
                     // Position in milliseconds is converted to whole seconds for the display; for
                     // example, 65400 ms is shown as 01:05.
-                    txtimer_playing.Text = Android.Text.Format.DateUtils.FormatElapsedTime((long)(currentP / 1000));
+                    txtimer_playing.Text = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
                 });
 
             };

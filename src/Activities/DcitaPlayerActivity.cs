@@ -117,7 +117,7 @@ namespace Velrenia.Activities
                     VideoProgressBar.Progress = currentP;
 
                     // Integer division drops milliseconds, so 65999 ms shows as "01:05".
-                    string tim = DateUtils.FormatElapsedTime((long)(currentP / 1000));
+                    string tim = DateUtils.FormatElapsedTime(currentP / 1000);
 
                     txtimer.Text = tim;
                     ImageOnTime(tim);

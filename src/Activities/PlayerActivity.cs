@@ -119,7 +119,7 @@ namespace Velrenia.Activities
 
                     // currentP is in milliseconds, and dividing by 1000 gives whole seconds for
                     // the "MM:SS" or "H:MM:SS" text.
-                    txtimer.Text = DateUtils.FormatElapsedTime((long)(currentP / 1000));
+                    txtimer.Text = DateUtils.FormatElapsedTime(currentP / 1000);
 
                 });
             };
