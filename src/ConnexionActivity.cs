@@ -123,10 +123,7 @@ namespace Velrenia
 
                         if (response.IsSuccessStatusCode)
                         {
-                            var content = response.Content.ReadAsStringAsync().Result;
-
-
-                            return content;
+                            return response.Content.ReadAsStringAsync().Result;
                         }
                     }
                     catch (Exception)
@@ -140,8 +137,7 @@ namespace Velrenia
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            int id = item.ItemId;
-            if (id == Android.Resource.Id.Home)
+            if (item.ItemId == Android.Resource.Id.Home)
             {
                 NavUtils.NavigateUpFromSameTask(this);
             }

@@ -682,8 +682,7 @@ namespace Velrenia
 
         private void InitilizeGridLayout()
         {
-            Resources r = this.Resources;
-            float padding = TypedValue.ApplyDimension(ComplexUnitType.Dip, Velrenia.Helper.AppConstant.GRID_PADDING, r.DisplayMetrics);
+            float padding = TypedValue.ApplyDimension(ComplexUnitType.Dip, Velrenia.Helper.AppConstant.GRID_PADDING, Resources.DisplayMetrics);
 
             // Example: a 1080 px width, 3 columns and 8 px padding give (1080 - 4*8)/3 = 349 px
             // per column.
@@ -698,7 +697,6 @@ namespace Velrenia
         }
         public override void OnBackPressed()
         {
-            TextView temp = new TextView(this);
             // Leaving before stop still merges and renames, as the stop button does, but on the UI
             // thread and without offering an upload.
             if (!stopped)

@@ -393,7 +393,7 @@ namespace Velrenia
         private void CreateDirectoryForPictures()
         {
             Velrenia.Helper.Source sour = new Velrenia.Helper.Source();
-            string a = sour.Device(this);
+            sour.Device(this);
             App._dir = new Java.IO.File(
                 Android.OS.Environment.GetExternalStoragePublicDirectory(
                     Android.OS.Environment.DirectoryPictures), "VELRENIA");
@@ -416,7 +416,7 @@ namespace Velrenia
         private void TakeAPicture(object sender, EventArgs eventArgs)
         {
             Velrenia.Helper.Source sour = new Velrenia.Helper.Source();
-            string a = sour.Device(this);
+            sour.Device(this);
             Intent intent = new Intent(Android.Provider.MediaStore.ActionImageCapture);
             pointDuree = txtTimer_recording.Text;
             // The photo name carries the recording time with spaces instead of colons. Example:
@@ -459,8 +459,7 @@ namespace Velrenia
         }
         private void InitilizeGridLayout()
         {
-            Resources r = Resources;
-            float padding = TypedValue.ApplyDimension(ComplexUnitType.Dip, AppConstant.GRID_PADDING, r.DisplayMetrics);
+            float padding = TypedValue.ApplyDimension(ComplexUnitType.Dip, AppConstant.GRID_PADDING, Resources.DisplayMetrics);
             // Leaves room for NUM_OF_COLUMNS + 1 gaps of padding. Example: width 1080, 3 columns,
             // padding 8 give (1080 - 32) / 3 = 349.
             columnWidth = (int)((utils.getScreenWidth() - ((AppConstant.NUM_OF_COLUMNS + 1) * padding)) / AppConstant.NUM_OF_COLUMNS);
@@ -479,7 +478,6 @@ namespace Velrenia
         /// </summary>
         public override void OnBackPressed()
         {
-            TextView textView = new TextView(this);
             if (!stopped)
             {
                 stopped = true;

@@ -279,11 +279,9 @@ namespace Velrenia
 					// The empty task only serves to run the continuation on the UI thread captured
 					// by FromCurrentSynchronizationContext. Merging and the dialogs therefore run
 					// there.
-					System.Action _action = () =>
+					Task.Factory.StartNew(() =>
 					{
-					};
-					System.Threading.Tasks.Task Taskmerge = Task.Factory.StartNew(_action);
-					Taskmerge.ContinueWith(task =>
+					}).ContinueWith(task =>
 					{//merge video.
 						// Every segment file in the client folder is merged into "<fname>.mp4".
 						// Then the segments are deleted, which leaves only the final video for

@@ -211,7 +211,6 @@ namespace Velrenia.Activities
 
             protected override void OnPostExecute(Java.Lang.Object result)
             {
-                Java.IO.File inputPath = new Java.IO.File(filesToUpload);
                 try
                 {
                     // A failed upload takes the error path below instead of checking the server.
@@ -270,7 +269,6 @@ namespace Velrenia.Activities
                             uploadFile.Credentials = new NetworkCredential(ftpUser, ftpPassword);
                             uploadFile.UseBinary = true;
                             uploadFile.KeepAlive = true;
-                            uploadFile.UseBinary = true;
                             uploadFile.Method = WebRequestMethods.Ftp.UploadFile;
 
                             using var fs = System.IO.File.OpenRead(filesToUpload + "/" + System.IO.Path.GetFileName(files));
@@ -285,7 +283,6 @@ namespace Velrenia.Activities
                             requestStream.Flush();
 
                             using FtpWebResponse uploadResponse = (FtpWebResponse)uploadFile.GetResponse();
-                            var status = uploadResponse.StatusDescription;
                             var st = System.Convert.ToString(uploadResponse.StatusCode);
                             uploadResponse.Close();
                             i++;
@@ -317,8 +314,6 @@ namespace Velrenia.Activities
                     requestDir.Method = WebRequestMethods.Ftp.MakeDirectory;
                     requestDir.Credentials = new NetworkCredential(ftpUser, ftpPassword);
                     FtpWebResponse response = (FtpWebResponse)requestDir.GetResponse();
-                    var status = response.StatusDescription;
-                    var st = Convert.ToString(response.StatusCode);
                     response.Close();
                     flag = true;
                 }
@@ -330,9 +325,8 @@ namespace Velrenia.Activities
                         flag = true;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    Convert.ToString(e);
                     ((Activity)_context).RunOnUiThread(() => Toast.MakeText(_context, "Error creating directory ", ToastLength.Long).Show());
                 }
                 return flag;
@@ -602,8 +596,7 @@ namespace Velrenia.Activities
 
                         if (response.IsSuccessStatusCode)
                         {
-                            var json = response.Content.ReadAsStringAsync().Result;
-                            return json;
+                            return response.Content.ReadAsStringAsync().Result;
                         }
                     }
                     catch (Exception ex)

@@ -162,7 +162,6 @@ namespace Velrenia.Helper
 
         public int getScreenWidth()
         {
-            int columnWidth;
             Display display = _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay;
 
             Point point = new Point();
@@ -175,8 +174,7 @@ namespace Velrenia.Helper
                 point.X = display.Width;
                 point.Y = display.Height;
             }
-            columnWidth = point.X;
-            return columnWidth;
+            return point.X;
         }
 
         /// <summary>
@@ -202,9 +200,7 @@ namespace Velrenia.Helper
 
             }
 
-            string _durationformat = DateUtils.FormatElapsedTime(durationInMilliseconds / 1000);
-
-            return _durationformat;
+            return DateUtils.FormatElapsedTime(durationInMilliseconds / 1000);
         }
 
         public int duratioMillis(string data_source)
@@ -231,9 +227,7 @@ namespace Velrenia.Helper
 
         public int Nb_Photos(string path)
         {
-            int FileCount = System.IO.Directory.GetFiles(path, "*.jpg", SearchOption.TopDirectoryOnly).Length;
-
-            return FileCount;
+            return System.IO.Directory.GetFiles(path, "*.jpg", SearchOption.TopDirectoryOnly).Length;
 
         }
 
