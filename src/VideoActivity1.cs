@@ -645,7 +645,7 @@ namespace Velrenia
                 _recorder.SetVideoSource(VideoSource.Camera);
                 _recorder.SetAudioSource(AudioSource.Mic);
 
-                //Step 3: Setting output format. 
+                // Output format and encoders.
 
 
                 if (Android.Media.CamcorderProfile.HasProfile(Android.Media.CamcorderQuality.High))
