@@ -24,17 +24,16 @@ namespace Velrenia.StorageClasses
                 storageModel.Pathdir = dir.AbsolutePath;
                 try
                 {
-                    // A directory that throws when listed gets flagged false. Success sets
-                    // Is_not_mounted to true, the reverse of what its name says.
+                    // A directory that throws when listed gets flagged false.
                     Java.IO.File[] files = dir.ListFiles();
                     foreach (Java.IO.File f1 in files)
                     {
                     }
-                    storageModel.Is_not_mounted = true;
+                    storageModel.Is_mounted = true;
                 }
                 catch (System.Exception)
                 {
-                    storageModel.Is_not_mounted = false;
+                    storageModel.Is_mounted = false;
                 }
 
                 list.Add(storageModel);

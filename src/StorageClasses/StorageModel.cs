@@ -7,15 +7,15 @@ namespace Velrenia.StorageClasses
     {
 
 private string pathdir;
-	private bool is_not_mounted;
+	private bool is_mounted;
 
 		public string Pathdir {
 			get { return pathdir; }
 			set { pathdir = value; }
 		}
-		public bool Is_not_mounted {
-			get { return is_not_mounted; }
-			set { is_not_mounted = value; }
+		public bool Is_mounted {
+			get { return is_mounted; }
+			set { is_mounted = value; }
 		}
     }
 }
