@@ -287,7 +287,7 @@ namespace Velrenia
 						// Then the segments are deleted, which leaves only the final video for
 						// upload.
 						string[] list = Helper.Utils.All_Video(VideoActivity.defaultpath + "/" + VideoActivity.fname);
-						utils.creer(VideoActivity.path + "/" + VideoActivity.fname + ".mp4");
+						utils.scanner(VideoActivity.path + "/" + VideoActivity.fname + ".mp4");
 						AVideoMerge.Merge(list, VideoActivity.path + "/" + VideoActivity.fname + ".mp4");
 
 						foreach (string p in list)
@@ -566,7 +566,7 @@ namespace Velrenia
 					_recorder.SetAudioEncoder(Android.Media.AudioEncoder.Default);
 
 				}
-				this.utils.creer(videourl);
+				this.utils.scanner(videourl);
 				_recorder.SetOutputFile(videourl);
 
 				// This matches the 90° preview rotation, so portrait footage plays upright.

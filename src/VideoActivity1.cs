@@ -363,7 +363,7 @@ namespace Velrenia
                     // listing is taken, so it is not one of its own inputs.
                     var t_file = path + "/" + fname + ".mp4";
 
-                    utils.creer(t_file);
+                    utils.scanner(t_file);
 
                     AVideoMerge.Merge(all_video, t_file);
 
@@ -662,9 +662,9 @@ namespace Velrenia
 
                 }
 
-                //call creer pour regarder la galery du téléphone
+                //call scanner pour regarder la galery du téléphone
 
-                utils.creer(videourl);
+                utils.scanner(videourl);
 
                 _recorder.SetOutputFile(videourl);
 

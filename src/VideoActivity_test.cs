@@ -249,7 +249,7 @@ namespace Velrenia
                     // Segments are listed before the merged file is created in the same folder, so
                     // the output is not part of its own input.
                     string[] all_file = Utils.All_Video(defaultpath + "/" + fname);
-                    utils.creer(path + "/" + fname + ".mp4");
+                    utils.scanner(path + "/" + fname + ".mp4");
 
                     AVideoMerge.Merge(all_file, path + "/" + fname + ".mp4");
 
@@ -498,8 +498,8 @@ namespace Velrenia
                     _recorder.SetAudioEncoder(AudioEncoder.Default);
                 }
 
-                // The file is created first, so SetOutputFile has an existing path.
-                utils.creer(videourl);
+                // The media scanner is told of the path before the recorder writes it.
+                utils.scanner(videourl);
                 _recorder.SetOutputFile(videourl);
                 _recorder.SetOrientationHint(90);
                 _recorder.SetPreviewDisplay(video.Holder.Surface);

@@ -422,9 +422,9 @@ namespace Velrenia.Helper
         }
 
         /// <summary>
-        /// Creates nothing. It only asks the media scanner to index the path.
+        /// Asks the media scanner to index the path.
         /// </summary>
-        public void creer(string path)
+        public void scanner(string path)
         {
             Java.IO.File file = new Java.IO.File(path);
 
