@@ -446,15 +446,15 @@ namespace Velrenia.Activities
                 {
                     hms = new string[] { "00", hms[0], hms[1] };
                 }
-                int m =  Convert.ToInt32(hms[0]);
-                int s =  Convert.ToInt32(hms[1]);
-                int mil = Convert.ToInt32(hms[2]);
-                s +=  m * 60;
-                if (mil != 0)
+                int heures =  Convert.ToInt32(hms[0]);
+                int minutes =  Convert.ToInt32(hms[1]);
+                int secondes = Convert.ToInt32(hms[2]);
+                minutes +=  heures * 60;
+                if (secondes != 0)
                 {
-                    s += 1;
+                    minutes += 1;
                 }
-                return s;
+                return minutes;
 
 
             }
