@@ -37,12 +37,12 @@ namespace Velrenia.Activities
         private TextView duree;
         private TextView nb;
         static Utils utils;
-        private static Android.Widget.Spinner mySpinner;
-        private static Android.Widget.Spinner mySpinner2;
+        private static Android.Widget.Spinner modelSpinner;
+        private static Android.Widget.Spinner delaisSpinner;
         private static string dur;
-        private static string idgens2;
+        private static string idgens;
         private static int nombre;
-        private static ArrayAdapter worldlist = null;
+        private static ArrayAdapter modeles = null;
         private static ArrayAdapter delais;
         private List<JSONObject> idList = new List<JSONObject>();
         private static string domainUrl = Portail.Site;
@@ -75,7 +75,7 @@ namespace Velrenia.Activities
                 path_dossier = Intent.GetStringExtra("path_dossier") ?? "Data not available";
                 path_son = Intent.GetStringExtra("path_son") ?? "Data not available";
                 string dossier_upload = Intent.GetStringExtra("dossier_upload") ?? "Data not available";
-                idgens2 = GetSharedPreferences("userPrefs", FileCreationMode.Private).GetString("idgens", "vide");
+                idgens = GetSharedPreferences("userPrefs", FileCreationMode.Private).GetString("idgens", "vide");
                 utils = new Utils(this);
                 nombre = utils.Nb_Photos(path_dossier);
                 dur = utils.Duration(path_son);
@@ -97,7 +97,7 @@ namespace Velrenia.Activities
                 {
                     directoryNameToUpload = dossier_upload;
                     filesToUpload = source.Device(this) + "/" + directoryNameToUpload;
-                    string val = "Modèle : " + mySpinner.SelectedItem.ToString() + "  Délai : " + mySpinner2.SelectedItem.ToString();
+                    string val = "Modèle : " + modelSpinner.SelectedItem.ToString() + "  Délai : " + delaisSpinner.SelectedItem.ToString();
                     utils.createTxt(filesToUpload, "Readme.txt", val);
 
                     //3gpp rename to mp3
@@ -135,10 +135,10 @@ namespace Velrenia.Activities
                 SupportActionBar.SetLogo(Resource.Drawable.titlelogo);
                 SupportActionBar.Title = "Upload";
 
-                mySpinner = (Spinner)FindViewById(Resource.Id.model_spinner);
-                mySpinner2 = (Spinner)FindViewById(Resource.Id.delais_spinner);
-                BackGroundTask bj = new BackGroundTask(this);
-                bj.Execute();
+                modelSpinner = (Spinner)FindViewById(Resource.Id.model_spinner);
+                delaisSpinner = (Spinner)FindViewById(Resource.Id.delais_spinner);
+                BackGroundTask chargement = new BackGroundTask(this);
+                chargement.Execute();
             }
             else
             {
@@ -215,8 +215,8 @@ namespace Velrenia.Activities
                 {
                     // A failed upload takes the error path below instead of checking the server.
                     if (result == null) throw new WebException("Envoi interrompu");
-                    var bj = new CheckfileGroundTask(_context);
-                    bj.Execute();
+                    var task = new CheckfileGroundTask(_context);
+                    task.Execute();
                     _progressDialog.Dismiss();
                 }
                 catch(Exception ex)
@@ -365,8 +365,8 @@ namespace Velrenia.Activities
                     using (var httpClient = new HttpClient())
                     {
                         int dur = DureeToMinutes(UploadActivity.dur);
-                        var response = httpClient.GetAsync(domainUrl + "/app.getmodele.php?idgens=" + idgens2).Result;
-                        var second = httpClient.GetAsync(domainUrl + "/app.calculsec.php?idgens=" + idgens2+"&d="+dur+"&z="+nombre.ToString()).Result;
+                        var response = httpClient.GetAsync(domainUrl + "/app.getmodele.php?idgens=" + idgens).Result;
+                        var second = httpClient.GetAsync(domainUrl + "/app.calculsec.php?idgens=" + idgens+"&d="+dur+"&z="+nombre.ToString()).Result;
 
 
                         if (response.IsSuccessStatusCode)
@@ -386,10 +386,10 @@ namespace Velrenia.Activities
                             liste_delais[1] = "Express: " + sec_express;
                             try
                             {
-                                JSONObject jsonObject2 = jsonModel.GetJSONObject("modeles");
+                                JSONObject jsonModeles = jsonModel.GetJSONObject("modeles");
 
 
-                                idList = getJsonObjectList(jsonObject2);
+                                idList = getJsonObjectList(jsonModeles);
 
 
                                 modellist = new string[this.idList.Count + 1];
@@ -433,10 +433,10 @@ namespace Velrenia.Activities
                     return;
                 }
 
-                worldlist = new ArrayAdapter(_context, Android.Resource.Layout.SimpleSpinnerItem, modellist);
+                modeles = new ArrayAdapter(_context, Android.Resource.Layout.SimpleSpinnerItem, modellist);
                 delais = new ArrayAdapter(_context, Android.Resource.Layout.SimpleSpinnerItem, liste_delais);
-                mySpinner.Adapter = worldlist;
-                mySpinner2.Adapter = delais;
+                modelSpinner.Adapter = modeles;
+                delaisSpinner.Adapter = delais;
             }
 
             private int DureeToMinutes(string duration)
@@ -542,8 +542,8 @@ namespace Velrenia.Activities
                             //fichier manquant
                             Console.Write("Fichier manquant.");
                             //relancer la verification
-                            var bj = new CheckfileGroundTask(_context, essai + 1);
-                            bj.Execute();
+                            var task = new CheckfileGroundTask(_context, essai + 1);
+                            task.Execute();
                         }
                         else
                         {
@@ -575,8 +575,8 @@ namespace Velrenia.Activities
                     {
                         Console.Write("fichier introuvable dans le serveur");
                         //relancer la verification
-                        var bj = new CheckfileGroundTask(_context, essai + 1);
-                        bj.Execute();
+                        var task = new CheckfileGroundTask(_context, essai + 1);
+                        task.Execute();
                     }
                 }
             }
@@ -585,7 +585,7 @@ namespace Velrenia.Activities
             {
                 
                 
-                string cleanString = idgens2.Substring(1, idgens2.Length - 1);
+                string cleanString = idgens.Substring(1, idgens.Length - 1);
 
                 using (var httpClient = new HttpClient())
                 {
