@@ -145,8 +145,8 @@ namespace Velrenia
             inMovies[0].Tracks = new List<ITrack>();
             // remove all tracks we will create new tracks from the old
 
-            double startTime1 = startMs / 1000.0;
-            double endTime1 = endMs / 1000.0;
+            double startTime = startMs / 1000.0;
+            double endTime = endMs / 1000.0;
 
             bool timeCorrected = false;
 
@@ -161,8 +161,8 @@ namespace Velrenia
                         // multiple qualities of the same video (Microsoft Smooth Streaming file)
                         throw new RuntimeException("The startTime has already been corrected by another track with SyncSample. Not Supported.");
                     }
-                    startTime1 = correctTimeToSyncSample(track, startTime1, false);
-                    endTime1 = correctTimeToSyncSample(track, endTime1, true);
+                    startTime = correctTimeToSyncSample(track, startTime, false);
+                    endTime = correctTimeToSyncSample(track, endTime, true);
                     timeCorrected = true;
                 }
             }
@@ -171,8 +171,8 @@ namespace Velrenia
             {
                 long currentSample = 0;
                 double currentTime = 0;
-                long startSample1 = -1;
-                long endSample1 = -1;
+                long startSample = -1;
+                long endSample = -1;
 
                 for (int i = 0; i < track.DecodingTimeEntries.Count; i++)
                 {
@@ -181,15 +181,15 @@ namespace Velrenia
                     {
                         // entry.getDelta() is the amount of time the current sample covers.
 
-                        if (currentTime <= startTime1)
+                        if (currentTime <= startTime)
                         {
                             // current sample is still before the new starttime
-                            startSample1 = currentSample;
+                            startSample = currentSample;
                         }
-                        if (currentTime <= endTime1)
+                        if (currentTime <= endTime)
                         {
                             // current sample is after the new start time and still before the new endtime
-                            endSample1 = currentSample;
+                            endSample = currentSample;
                         }
                         else
                         {
@@ -201,15 +201,15 @@ namespace Velrenia
                     }
                 }
 
-                inMovies[0].AddTrack(new CroppedTrack(track, startSample1, endSample1));
+                inMovies[0].AddTrack(new CroppedTrack(track, startSample, endSample));
             }
-            IContainer outputContainer2 = new DefaultMp4Builder().Build(inMovies[0]);
+            IContainer outputContainer = new DefaultMp4Builder().Build(inMovies[0]);
 
             var randomAccessFile = new RandomAccessFile(string.Format(dst), "rw");
             var fos = new FileOutputStream(dst);
-            var fc7 = fos.Channel;
-            outputContainer2.WriteContainer(fc7);
-            fc7.Close();
+            var fc = fos.Channel;
+            outputContainer.WriteContainer(fc);
+            fc.Close();
             fos.Close();
             randomAccessFile.Close();
         }
@@ -233,9 +233,9 @@ namespace Velrenia
                 }
             }
             double previous = 0;
-            for (int i1 = 0; i1 < timeOfSyncSamples.Length; i1++)
+            for (int i = 0; i < timeOfSyncSamples.Length; i++)
             {
-                double timeOfSyncSample = timeOfSyncSamples[i1];
+                double timeOfSyncSample = timeOfSyncSamples[i];
                 if (timeOfSyncSample > cutHere)
                 {
                     if (next)
