@@ -965,24 +965,24 @@ namespace Velrenia
 
         public static Bitmap decodeFile(String filepath, int width, int height)
         {
-            BitmapFactory.Options options1 = new BitmapFactory.Options();
+            BitmapFactory.Options options = new BitmapFactory.Options();
             // The first pass reads only the image dimensions, without allocating pixels, so the
             // sample size can be chosen before the real decode.
-            options1.InJustDecodeBounds = true;
-            BitmapFactory.DecodeFile(filepath, options1);
-            int imageheight = options1.OutHeight;
-            int imagewidth = options1.OutWidth;
-            int inSampleSize1 = 1;
+            options.InJustDecodeBounds = true;
+            BitmapFactory.DecodeFile(filepath, options);
+            int imageheight = options.OutHeight;
+            int imagewidth = options.OutWidth;
+            int inSampleSize = 1;
             if (imageheight > height || imagewidth > width)
             {
                 // The sample factor is integer division on the shorter side, e.g. 4000x3000 into
                 // 120x120 gives 3000/120 = 25. A result of 0 is treated by BitmapFactory as 1.
-                inSampleSize1 = imagewidth > imageheight ? imageheight / height : imagewidth / width;
+                inSampleSize = imagewidth > imageheight ? imageheight / height : imagewidth / width;
             }
 
-            options1.InSampleSize = inSampleSize1;
-            options1.InJustDecodeBounds = false;
-            return BitmapFactory.DecodeFile(filepath, options1);
+            options.InSampleSize = inSampleSize;
+            options.InJustDecodeBounds = false;
+            return BitmapFactory.DecodeFile(filepath, options);
         }
 
         public void Start()

@@ -687,22 +687,22 @@ namespace Velrenia
         public static Bitmap decodeFile(string filepath, int width, int height)
         {
 
-            BitmapFactory.Options bitmap02_options = new BitmapFactory.Options();
-            bitmap02_options.InJustDecodeBounds = true;
-            BitmapFactory.DecodeFile(filepath, bitmap02_options);
+            BitmapFactory.Options options = new BitmapFactory.Options();
+            options.InJustDecodeBounds = true;
+            BitmapFactory.DecodeFile(filepath, options);
 
-            int imageHeight = bitmap02_options.OutHeight;
-            int imageWidth = bitmap02_options.OutWidth;
-            int ssample_size = 1;
+            int imageHeight = options.OutHeight;
+            int imageWidth = options.OutWidth;
+            int inSampleSize = 1;
             if (imageHeight > height || imageWidth > width)
             {
                 // The divisor uses the shorter side, so that side stays at least the target size.
-                ssample_size = (imageWidth > imageHeight) ? (imageHeight / height) : (imageWidth / width);
+                inSampleSize = (imageWidth > imageHeight) ? (imageHeight / height) : (imageWidth / width);
             }
-            bitmap02_options.InSampleSize = ssample_size;
-            bitmap02_options.InJustDecodeBounds = false;
+            options.InSampleSize = inSampleSize;
+            options.InJustDecodeBounds = false;
 
-            return BitmapFactory.DecodeFile(filepath, bitmap02_options);
+            return BitmapFactory.DecodeFile(filepath, options);
         }
         public void Start()
         {

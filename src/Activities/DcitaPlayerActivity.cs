@@ -260,12 +260,12 @@ namespace Velrenia.Activities
 
         public static Bitmap decodeFile(String filepath, int width, int height)
         {
-            BitmapFactory.Options o2 = new BitmapFactory.Options();
-            o2.InJustDecodeBounds = true;
-            BitmapFactory.DecodeFile(filepath, o2);
+            BitmapFactory.Options options = new BitmapFactory.Options();
+            options.InJustDecodeBounds = true;
+            BitmapFactory.DecodeFile(filepath, options);
 
-            int imgHeight = o2.OutHeight;
-            int imgWidth = o2.OutWidth;
+            int imgHeight = options.OutHeight;
+            int imgWidth = options.OutWidth;
             int scale = 1;
 
             if (imgHeight > height || imgWidth > width)
@@ -275,9 +275,9 @@ namespace Velrenia.Activities
                                              : imgWidth / width;
             }
 
-            o2.InSampleSize = scale;
-            o2.InJustDecodeBounds = false;
-            return BitmapFactory.DecodeFile(filepath, o2);
+            options.InSampleSize = scale;
+            options.InJustDecodeBounds = false;
+            return BitmapFactory.DecodeFile(filepath, options);
         }
 
         protected override void OnStop()

@@ -75,14 +75,14 @@ namespace Velrenia.Adapters
 
         public static Bitmap decodeFile(String filepath, int width, int height)
         {
-            BitmapFactory.Options o2 = new BitmapFactory.Options();
+            BitmapFactory.Options options = new BitmapFactory.Options();
             // With InJustDecodeBounds set, the first decode returns no bitmap and only fills
             // OutWidth and OutHeight, so the image size is known before any pixels are loaded.
-            o2.InJustDecodeBounds = true;
-            BitmapFactory.DecodeFile(filepath, o2);
+            options.InJustDecodeBounds = true;
+            BitmapFactory.DecodeFile(filepath, options);
 
-            int imgHeight = o2.OutHeight;
-            int imgWidth = o2.OutWidth;
+            int imgHeight = options.OutHeight;
+            int imgWidth = options.OutWidth;
             int scale = 1;
 
             if (imgHeight > height || imgWidth > width)
@@ -94,9 +94,9 @@ namespace Velrenia.Adapters
                                              :  imgWidth / width;
             }
 
-            o2.InSampleSize = scale;
-            o2.InJustDecodeBounds = false;
-            return BitmapFactory.DecodeFile(filepath, o2);
+            options.InSampleSize = scale;
+            options.InJustDecodeBounds = false;
+            return BitmapFactory.DecodeFile(filepath, options);
         }
     }
 
