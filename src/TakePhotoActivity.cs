@@ -81,7 +81,7 @@ namespace Velrenia
         TextView txtimerlength;
 
         Android.App.ProgressDialog progress;
-        Android.App.AlertDialog _dialog01;
+        Android.App.AlertDialog _dialog;
 
         Android.Graphics.Color rouge = Android.Graphics.Color.Red;
         Android.Graphics.Color gris = Android.Graphics.Color.DarkGray;
@@ -91,9 +91,9 @@ namespace Velrenia
 
         void CloseDialog()
         {
-            if (_dialog01 != null)
+            if (_dialog != null)
             {
-                _dialog01.Dismiss();
+                _dialog.Dismiss();
             }
 
 

@@ -61,8 +61,8 @@ namespace Velrenia
         LinearLayout layout_seekbar;
         private void CloseDialog()
         {
-            if (_dialog01 != null)
-                _dialog01.Dismiss();
+            if (_dialog != null)
+                _dialog.Dismiss();
         }
         protected override void OnCreate(Bundle bundle)
         {
@@ -471,7 +471,7 @@ namespace Velrenia
             gridView.SetHorizontalSpacing((int)padding);
             gridView.SetVerticalSpacing((int)padding);
         }
-        Android.App.AlertDialog _dialog01;
+        Android.App.AlertDialog _dialog;
         /// <summary>
         /// The first back press stops and merges as the stop button does, without the upload
         /// prompt. Once stopped, it goes home.

@@ -76,14 +76,14 @@ namespace Velrenia
 
 		Helper.Utils utils;
 		public SeekBar zoomSeekbar;
-		AlertDialog _dialog01;
+		AlertDialog _dialog;
 
 		void CloseDialog()
 		{
 
-			if (_dialog01 != null)
+			if (_dialog != null)
 			{
-				_dialog01.Dismiss();
+				_dialog.Dismiss();
 			}
 
 		}
@@ -213,7 +213,7 @@ namespace Velrenia
 								loadingLayout.Visibility = ViewStates.Invisible;
 							});
 							optionsBuilder.SetCancelable(false);
-							_dialog01 = optionsBuilder.Show();
+							_dialog = optionsBuilder.Show();
 						}
 						else
 						{

@@ -110,13 +110,13 @@ namespace Velrenia
 
         void CloseDialog()
         {
-            if (_dialog01 != null)
+            if (_dialog != null)
             {
-                this._dialog01.Dismiss();
+                this._dialog.Dismiss();
             }
         }
 
-        Android.App.AlertDialog _dialog01 = null;
+        Android.App.AlertDialog _dialog = null;
 
         /// <summary>
         /// Sets up one dictation session: a folder named after the client and the current time, the
@@ -277,7 +277,7 @@ namespace Velrenia
                         });
 
                         dialog.SetCancelable(false);
-                        _dialog01 = dialog.Show();
+                        _dialog = dialog.Show();
 
                     }
                     else
