@@ -36,7 +36,7 @@ namespace Velrenia
 		int currentP ;
 		int maxDu ;
 		static int currentposition;
-		static int u;
+		static int newindex;
 		LinearLayout layout_seekbar;
 		TextView txtimerlength;
 		TextView txtimer_playing;
@@ -173,7 +173,7 @@ namespace Velrenia
 						// currentP holds the last playback position sampled by the player timer in
 						// ms. The recording clock restarts from that second.
 						seconde = currentP / 1000;
-						u = index_temp + 1;
+						newindex = index_temp + 1;
 						loadingLayout.Visibility = ViewStates.Visible;
 						// Playback stopped before the end means there is recorded material after
 						// the playback point, so the user chooses overwrite or shift. At the end,
@@ -188,13 +188,13 @@ namespace Velrenia
 							{
 								CloseDialog();
 								// Overwrite keeps only 0..currentposition of the merged file as
-								// segment u, drops the rest, then records after it. Example:
+								// segment newindex, drops the rest, then records after it. Example:
 								// merged 0.mp4 of 30000 ms, paused at 12000 ms gives 1.mp4 holding
 								// 0..12000.
-								AVideoMerge.startTrim(videourl, path + "/" + u + ".mp4", 0, currentposition);
+								AVideoMerge.startTrim(videourl, path + "/" + newindex + ".mp4", 0, currentposition);
 								utils.supprimer(videourl);
 								// This bump plus the one inside RecordorPause puts the new
-								// recording at u + 1, right after the trimmed head.
+								// recording at newindex + 1, right after the trimmed head.
 								index_temp++;
 								RecordorPause(ref camera);
 								loadingLayout.Visibility = ViewStates.Invisible;
@@ -202,10 +202,10 @@ namespace Velrenia
 							optionsBuilder.SetNegativeButton("Décaler", (ses, aaa) =>
 							{
 								CloseDialog();
-								// Shift keeps both halves: the head becomes segment u and the tail
-								// goes to "z.mp4". The new recording is inserted between them when
+								// Shift keeps both halves: the head becomes segment newindex and the
+								// tail goes to "z.mp4". The new recording is inserted between them when
 								// the folder's videos are merged on stop.
-								AVideoMerge.startTrim(videourl, path + "/" + u + ".mp4", 0, currentposition);
+								AVideoMerge.startTrim(videourl, path + "/" + newindex + ".mp4", 0, currentposition);
 								AVideoMerge.startTrim(videourl, path + "/" + "z.mp4", currentposition, duration);
 								utils.supprimer(videourl);
 								index_temp++;
@@ -487,7 +487,7 @@ namespace Velrenia
 
 			protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params)
 			{
-				AVideoMerge.startTrim(videourl, path + "/" + u + ".mp4", 0, currentposition);
+				AVideoMerge.startTrim(videourl, path + "/" + newindex + ".mp4", 0, currentposition);
 				return null;
 			}
 

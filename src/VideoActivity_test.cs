@@ -162,7 +162,7 @@ namespace Velrenia
                         // Restarts the recording counter from the playback position, in whole
                         // seconds; for example, 7500 ms gives 7.
                         seconde = currentP / 1000;
-                        int u = index_temp + 1;
+                        int newindex = index_temp + 1;
 
                         // When playback reached the end, there is nothing after the position to
                         // overwrite or shift, so recording simply continues.
@@ -178,7 +178,7 @@ namespace Velrenia
                                 // Overwrite: only the part before the playback position is kept,
                                 // as the next numbered segment; the rest of the played file is
                                 // dropped.
-                                AVideoMerge.startTrim(videourl, path + "/" + u + ".mp4", 0, temp_currentposition);
+                                AVideoMerge.startTrim(videourl, path + "/" + newindex + ".mp4", 0, temp_currentposition);
                                 utils.supprimer(videourl);
                                 index_temp++;
                                 RecordorPause(ref camera);
@@ -188,7 +188,7 @@ namespace Velrenia
                                 // Shift: the part before the playback position becomes the next
                                 // segment and the part after it goes to "z.mp4", so new recording
                                 // is inserted in between.
-                                AVideoMerge.startTrim(videourl, path + "/" + u + ".mp4", 0, temp_currentposition);
+                                AVideoMerge.startTrim(videourl, path + "/" + newindex + ".mp4", 0, temp_currentposition);
                                 AVideoMerge.startTrim(videourl, path + "/z.mp4", temp_currentposition, temp_duration);
                                 // The played file is deleted only after both trims have read from
                                 // it.
