@@ -229,7 +229,7 @@ namespace Velrenia
                         string valeurchoix = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
 
 
-                        int indicimagesup = sup(valeurchoix);
+                        int indicimagesup = IndexOnTime(valeurchoix);
 
                         int temporindex = index_temp + 1;
 
@@ -639,15 +639,15 @@ namespace Velrenia
             Intent intent = new Intent(MediaStore.ActionImageCapture);
             pointDuree = txtTimer_recording.Text;
             // The recorder's displayed time, e.g. "01:25", becomes "01 25" and then "00 01 25".
-            // Colons are not used in the file name, and sup turns the spaces back into colons when
-            // it parses the name.
+            // Colons are not used in the file name, and IndexOnTime turns the spaces back into colons
+            // when it parses the name.
             pointDuree = pointDuree.Replace(':', ' ');
             if (pointDuree.Split(' ').Length == 2)
             {
                 pointDuree = "00 " + pointDuree;
             }
-            // The name is "<segment index>-<hh mm ss>.jpg", so sup can recover both the time and
-            // the order of each photo from its path.
+            // The name is "<segment index>-<hh mm ss>.jpg", so IndexOnTime can recover both the time
+            // and the order of each photo from its path.
             imageurl = path + "/" + index_temp + "-" + pointDuree + ".jpg";
             App._file = new Java.IO.File(imageurl);
             intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(App._file));
@@ -875,7 +875,7 @@ namespace Velrenia
         public void ImageOnTime(string text)
         {
 
-            int indicimage = sup(text);
+            int indicimage = IndexOnTime(text);
 
             if (indicimage < 0)
             {
@@ -895,12 +895,12 @@ namespace Velrenia
 
         }
 
-        public int sup(string text)
+        public int IndexOnTime(string text)
         {
             string[] prendCondition;
             string temptime;
-            // sup accepts "mm:ss" or "h:mm:ss"; a two-part time gets "00:" prepended so that
-            // TimeSpan.Parse reads it as hours:minutes:seconds instead of hours:minutes.
+            // IndexOnTime accepts "mm:ss" or "h:mm:ss"; a two-part time gets "00:" prepended so
+            // that TimeSpan.Parse reads it as hours:minutes:seconds instead of hours:minutes.
             if (text.Split(':').Length == 2)
             {
                 text = "00:" + text;
@@ -1015,7 +1015,7 @@ namespace Velrenia
                 string valeurchoix = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
 
 
-                int indicimagesup = sup(valeurchoix);
+                int indicimagesup = IndexOnTime(valeurchoix);
 
                 int temporindex = index_temp + 1;
 

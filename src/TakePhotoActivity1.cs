@@ -129,7 +129,7 @@ namespace Velrenia
                     audiourl = path + "/" + index_temp.ToString() + ".3gpp";
                     seconde = currentP / 1000;
                     String h = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
-                    int debindicimagesup = sup(h);
+                    int debindicimagesup = IndexOnTime(h);
                     int id = index_temp + 1;
                     loadingLayout.Visibility = ViewStates.Visible;
                     if (current != total)
@@ -176,7 +176,7 @@ namespace Velrenia
                             AVideoMerge.startTrim(audiourl, path + "/" + id.ToString() + ".3gpp", 0, currentP);
                             AVideoMerge.startTrim(audiourl, path + "/z.3gpp", currentP, total);
                             // Photos up to and including the one shown at the cut stay in place.
-                            // If sup returned -1, supp is 0 and every photo is moved.
+                            // If IndexOnTime returned -1, supp is 0 and every photo is moved.
                             int supp = debindicimagesup + 1;
                             for (int i = supp; i < imagePaths.Count; i++)
                             {
@@ -320,7 +320,7 @@ namespace Velrenia
                         }
                         imagePaths = utils.renomerALLimages(imagePaths, path + "/" + index_temp.ToString());
                         // The list is reloaded from disk after renaming, so its order and names
-                        // match the files that sup parses.
+                        // match the files that IndexOnTime parses.
                         imagePaths = Utils.All_Image_list(defaultpath + "/" + fname);
                     }
                     txtTimer_playing = FindViewById<TextView>(Resource.Id.txttimerplaying);
@@ -420,8 +420,8 @@ namespace Velrenia
             Intent intent = new Intent(Android.Provider.MediaStore.ActionImageCapture);
             pointDuree = txtTimer_recording.Text;
             // The photo name carries the recording time with spaces instead of colons. Example:
-            // "01:05" becomes "00 01 05", and with index_temp 3 the file is "3-00 01 05.jpg". sup
-            // parses this form back.
+            // "01:05" becomes "00 01 05", and with index_temp 3 the file is "3-00 01 05.jpg".
+            // IndexOnTime parses this form back.
             pointDuree = pointDuree.Replace(':', ' ');
             // FormatElapsedTime omits the hour below one hour, so two parts are padded with "00"
             // to keep the name in HH MM SS form.
@@ -614,7 +614,7 @@ namespace Velrenia
         /// </summary>
         public void ImageOnTime(string text)
         {
-            int indice = sup(text);
+            int indice = IndexOnTime(text);
             if (indice < 0)
             {
                 _imageView.SetImageResource(Resource.Drawable.ic_camera);
@@ -630,7 +630,7 @@ namespace Velrenia
         /// first photo is later. Example: photos at 00:10 and 00:40 with text "00:25" give 0. The
         /// scan stops at the first later photo, so it relies on imagePaths being in time order.
         /// </summary>
-        public int sup(string text)
+        public int IndexOnTime(string text)
         {
             // Playback and capture times come as "MM:SS" below one hour, so they are padded to
             // "HH:MM:SS" before parsing.
@@ -721,7 +721,7 @@ namespace Velrenia
                 audiourl = path + "/" + index_temp.ToString() + ".3gpp";
                 seconde = currentP / 1000;
                 String h = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
-                int debindicimagesup = sup(h);
+                int debindicimagesup = IndexOnTime(h);
                 int id = index_temp + 1;
                 if (current != total)
                 {

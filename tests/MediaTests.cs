@@ -230,10 +230,10 @@ namespace Velrenia.Tests
             phone.Run("select dictees 0");
             var player = (DcitaPlayerActivity)Host.Top;
 
-            Assert.Equal(1, player.sup("00:20"));
-            Assert.Equal(1, player.sup("01:00"));
-            Assert.Equal(-1, player.sup("00:04"));
-            Assert.Equal(2, player.sup("1:00:00"));
+            Assert.Equal(1, player.IndexOnTime("00:20"));
+            Assert.Equal(1, player.IndexOnTime("01:00"));
+            Assert.Equal(-1, player.IndexOnTime("00:04"));
+            Assert.Equal(2, player.IndexOnTime("1:00:00"));
         }
 
         [Fact]

@@ -132,7 +132,7 @@ namespace Velrenia.Activities
         /// </summary>
         public void ImageOnTime(string text)
         {
-            int i = sup(text);
+            int i = IndexOnTime(text);
             if (i >= 0)
             {
                 Bitmap bmp = decodeFile(imagePaths[i], 240, 240);
@@ -147,7 +147,7 @@ namespace Velrenia.Activities
 
         //recupere dans la liste des image l'image correspondant a una heure donnée
 
-        public int sup(string text)
+        public int IndexOnTime(string text)
         {
             
             // FormatElapsedTime gives "MM:SS" under an hour, so it is padded to "00:MM:SS" to be
