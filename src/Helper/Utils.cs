@@ -309,11 +309,11 @@ namespace Velrenia.Helper
             for (int i = zimage.Length - 1; i > -1; i--)
             {
 
-                String[] _zimagerenomer_demi = zimage[i].Split('-');
+                String[] parties = zimage[i].Split('-');
 
-                String _zimagerenomer_demi01 = _zimagerenomer_demi[_zimagerenomer_demi.Length-1];
+                String suffixe = parties[parties.Length-1];
 
-                String picsecond = _zimagerenomer_demi01.Replace(' ', ':');
+                String picsecond = suffixe.Replace(' ', ':');
 
                 picsecond = picsecond.Split('.')[0];
 
@@ -440,9 +440,9 @@ namespace Velrenia.Helper
             string nf = System.IO.Path.Combine(path, filename);
 
             // Opens in append mode, so repeated calls add lines to an existing file.
-            using (System.IO.StreamWriter dff = new System.IO.StreamWriter(nf, true))
+            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(nf, true))
             {
-                dff.WriteLine(content);
+                writer.WriteLine(content);
             }
 
             Android.Media.MediaScannerConnection.ScanFile(_context, new String[] { nf },
