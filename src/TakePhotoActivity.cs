@@ -243,10 +243,10 @@ namespace Velrenia
                             _player_play_pause_button.SetImageResource(Resource.Drawable.blueplaybtnx100);
 
 
-                            var valeur = new Android.App.AlertDialog.Builder(this);
-                            valeur.SetTitle("Options");
-                            valeur.SetMessage("Que voulez-vous faire avec la suite de l'enregistrement?");
-                            valeur.SetPositiveButton("Ecraser", (se, aa) =>
+                            var optionsBuilder = new Android.App.AlertDialog.Builder(this);
+                            optionsBuilder.SetTitle("Options");
+                            optionsBuilder.SetMessage("Que voulez-vous faire avec la suite de l'enregistrement?");
+                            optionsBuilder.SetPositiveButton("Ecraser", (se, aa) =>
                             {
 
 
@@ -283,7 +283,7 @@ namespace Velrenia
                                 LoadingLayout.Visibility = Android.Views.ViewStates.Invisible;
 
                             });
-                            valeur.SetNegativeButton("Décaler", (ses, aaa) =>
+                            optionsBuilder.SetNegativeButton("Décaler", (ses, aaa) =>
                             {
 
                                 // The full length before splitting is stored. At stop or playback,
@@ -858,12 +858,12 @@ namespace Velrenia
 
                 RunOnUiThread(() =>
                 {
-                    string test = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
-                    txtTimer_playing.Text = test;
+                    string temps = Android.Text.Format.DateUtils.FormatElapsedTime(currentP / 1000);
+                    txtTimer_playing.Text = temps;
 
                     // The photo shown follows the playback second, by matching against the
                     // timestamps in the file names.
-                    ImageOnTime(test);
+                    ImageOnTime(temps);
 
                 });
 
@@ -897,7 +897,7 @@ namespace Velrenia
 
         public int IndexOnTime(string text)
         {
-            string[] prendCondition;
+            string[] parties;
             string temptime;
             // IndexOnTime accepts "mm:ss" or "h:mm:ss"; a two-part time gets "00:" prepended so
             // that TimeSpan.Parse reads it as hours:minutes:seconds instead of hours:minutes.
@@ -913,8 +913,8 @@ namespace Velrenia
                 // 25.jpg" gives "00 01 25", which becomes "00:01:25" once spaces turn into colons
                 // and the extension is cut off. A '-' in the client name or folder path comes
                 // before this part and so does not change it.
-                prendCondition = imagePaths[z].Split('-');
-                temptime = prendCondition[prendCondition.Length - 1].Replace(' ', ':');
+                parties = imagePaths[z].Split('-');
+                temptime = parties[parties.Length - 1].Replace(' ', ':');
                 temptime = temptime.Split('.')[0];
                 // This assumes imagePaths is sorted by ascending timestamp. It returns the index
                 // of the last photo taken at or before the given time, -1 when every photo is
@@ -1028,10 +1028,10 @@ namespace Velrenia
                     _player_play_pause_button.SetImageResource(Resource.Drawable.blueplaybtnx100);
 
 
-                    var valeur = new Android.App.AlertDialog.Builder(this);
-                    valeur.SetTitle("Options");
-                    valeur.SetMessage("Que voulez-vous faire avec la suite de l'enregistrement?");
-                    valeur.SetPositiveButton("Ecraser", (se, aa) =>
+                    var optionsBuilder = new Android.App.AlertDialog.Builder(this);
+                    optionsBuilder.SetTitle("Options");
+                    optionsBuilder.SetMessage("Que voulez-vous faire avec la suite de l'enregistrement?");
+                    optionsBuilder.SetPositiveButton("Ecraser", (se, aa) =>
                     {
 
 
@@ -1052,7 +1052,7 @@ namespace Velrenia
                         RecordorPause();
 
                     });
-                    valeur.SetNegativeButton("Décaler", (ses, aaa) =>
+                    optionsBuilder.SetNegativeButton("Décaler", (ses, aaa) =>
                     {
 
                         lastaudiolength = utils.duratioMillis(audiourl);
