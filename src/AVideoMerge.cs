@@ -93,7 +93,7 @@ namespace Velrenia
         {
             try
             {
-                string mediaState = isAudio ? "soun" : "vide";
+                string handler = isAudio ? "soun" : "vide";
                 var inMovies = new List<Movie>();
 
                 foreach (var movie in sourceFiles)
@@ -102,27 +102,27 @@ namespace Velrenia
                 }
 
 
-                var videoTracks = new List<ITrack>();
+                var tracks = new List<ITrack>();
 
 
                 foreach (var movie in inMovies)
                 {
                     foreach (var track in movie.Tracks)
                     {
-                        if (track.Handler.Equals(mediaState)) videoTracks.Add(track);
+                        if (track.Handler.Equals(handler)) tracks.Add(track);
 
                     }
 
                 }
 
 
-                Movie resultVideoMovie = new Movie();
+                Movie resultMovie = new Movie();
 
-                if (videoTracks.Count > 0)
-                    resultVideoMovie.AddTrack(new AppendTrack(videoTracks.ToArray()));
+                if (tracks.Count > 0)
+                    resultMovie.AddTrack(new AppendTrack(tracks.ToArray()));
 
 
-                IContainer outputContainer = new DefaultMp4Builder().Build(resultVideoMovie);
+                IContainer outputContainer = new DefaultMp4Builder().Build(resultMovie);
                 var randomAccessFile = new RandomAccessFile(string.Format(targetFile), "rw");
                 // "rw" keeps what the file held; a longer old file would leave its tail behind.
                 randomAccessFile.SetLength(0);
