@@ -309,22 +309,22 @@ namespace Velrenia
 
                         }
 
-                        string[] file = Utils.All_Video(defaultpath + "/" + fname);
+                        string[] all_file = Utils.All_Video(defaultpath + "/" + fname);
 
                         // With more than one segment, they are merged into a new, higher-numbered
                         // file that is then played; with exactly one, videourl already names it.
-                        if (file.Count() != 1)
+                        if (all_file.Count() != 1)
                         {
                             // The merged file takes the next index, so it does not overwrite an
                             // existing segment and later recordings are numbered after it.
                             index_temp++;
 
                             videourl = path + "/" + index_temp + ".mp4";
-                            AVideoMerge.Merge(file, videourl);
+                            AVideoMerge.Merge(all_file, videourl);
 
-                            foreach (String all_h in file)
+                            foreach (String file in all_file)
                             {
-                                utils.supprimer(all_h);
+                                utils.supprimer(file);
                             }
                         }
 
