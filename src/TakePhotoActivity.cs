@@ -55,7 +55,7 @@ namespace Velrenia
         TextView txtTimer_recording, txtTimer_playing;
 
         Timer timer_recorder, timer_player;
-        int lastaudiolength, newvideolength, seconde;
+        int lastaudiolength, newaudiolength, seconde;
 
         int index_temp = 0;
 
@@ -387,10 +387,10 @@ namespace Velrenia
                         // début du traitement localement des images
 
 
-                        newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp"); // on prend le temps de l'audiorecord
+                        newaudiolength = utils.duratioMillis(path + "/" + fname + ".3gpp"); // on prend le temps de l'audiorecord
                         // The shift is in milliseconds, and it is divided by 1000 below because
                         // photo names carry whole seconds, e.g. 95400 - 60200 = 35200 gives 35 s.
-                        int totaldecaleOfimage = newvideolength - lastaudiolength;
+                        int totaldecaleOfimage = newaudiolength - lastaudiolength;
 
                         if (ZimagePaths.Count > 0)
                         {
@@ -479,8 +479,8 @@ namespace Velrenia
                                 AVideoMerge.mergeMediaFiles(true, mergeFiles, audiourl);
 
                                 // début du traitement localement des images
-                                newvideolength = utils.duratioMillis(audiourl); // on prend le temps de l'audiorecord
-                                int totaldecaleOfimage = newvideolength - lastaudiolength;
+                                newaudiolength = utils.duratioMillis(audiourl); // on prend le temps de l'audiorecord
+                                int totaldecaleOfimage = newaudiolength - lastaudiolength;
                                 if (ZimagePaths.Count > 0)
                                 {
                                     utils.decalerZImage(ZimagePaths.ToArray(), totaldecaleOfimage / 1000, path + "/" + index_temp);
@@ -730,8 +730,8 @@ namespace Velrenia
 
                 // début du traitement localement des images
 
-                newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp"); // on prend le temps de l'audiorecord
-                int totaldecaleOfimage = newvideolength - lastaudiolength;
+                newaudiolength = utils.duratioMillis(path + "/" + fname + ".3gpp"); // on prend le temps de l'audiorecord
+                int totaldecaleOfimage = newaudiolength - lastaudiolength;
                 if (ZimagePaths.Count > 0)
                 {
                     utils.decalerZImage(ZimagePaths.ToArray(), totaldecaleOfimage / 1000, path + "/" + fname);

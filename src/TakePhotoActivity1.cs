@@ -40,7 +40,7 @@ namespace Velrenia
         private TextView txtTimer_recording, txtTimer_playing;
         private TextView txtimerlength;
         private Timer timer_recorder,timer_player;
-        private int lastaudiolength, newvideolength;
+        private int lastaudiolength, newaudiolength;
         int seconde = 0;
         int index_temp = 0;
         bool paused, stopped, isRecording, fromPlaying,fromRecording;
@@ -171,7 +171,7 @@ namespace Velrenia
                         builder.SetNegativeButton("Décaler", (ses, aaa) =>
                         {
                             // The length before the cut is the baseline for the later shift,
-                            // newvideolength - lastaudiolength.
+                            // newaudiolength - lastaudiolength.
                             lastaudiolength = utils.duratioMillis(audiourl);
                             AVideoMerge.startTrim(audiourl, path + "/" + id.ToString() + ".3gpp", 0, currentP);
                             AVideoMerge.startTrim(audiourl, path + "/z.3gpp", currentP, total);
@@ -239,11 +239,11 @@ namespace Velrenia
                     // The merged file is named after the folder, fname.3gpp. The upload extra
                     // "path_son" expects this same path.
                     AVideoMerge.mergeMediaFiles(true, data, path + "/" + fname + ".3gpp");
-                    newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp");
+                    newaudiolength = utils.duratioMillis(path + "/" + fname + ".3gpp");
                     // Milliseconds added since the cut. Example: 60000 before and 75000 after
                     // shift the z photos by 15 seconds, since the division by 1000 truncates to
                     // whole seconds.
-                    int decalage = (newvideolength - lastaudiolength);
+                    int decalage = (newaudiolength - lastaudiolength);
                     if (ZimagePaths.Count > 0)
                     {
                         utils.decalerZImage(ZimagePaths.ToArray(), decalage / 1000, path + "/" + fname);
@@ -307,8 +307,8 @@ namespace Velrenia
                         index_temp++;
                         audiourl = path + "/" + index_temp.ToString() + ".3gpp";
                         AVideoMerge.mergeMediaFiles(true, data, audiourl);
-                        newvideolength = utils.duratioMillis(audiourl);
-                        int decalage = (newvideolength - lastaudiolength);
+                        newaudiolength = utils.duratioMillis(audiourl);
+                        int decalage = (newaudiolength - lastaudiolength);
                         if (ZimagePaths.Count > 0)
                         {
                             utils.decalerZImage(ZimagePaths.ToArray(), decalage / 1000, path + "/" + index_temp.ToString());
@@ -498,8 +498,8 @@ namespace Velrenia
                 }
                 string[] data = Utils.All_Audio(defaultpath + "/" + fname);
                 AVideoMerge.mergeMediaFiles(true, data, path + "/" + fname + ".3gpp");
-                newvideolength = utils.duratioMillis(path + "/" + fname + ".3gpp");
-                int decalage = (newvideolength - lastaudiolength);
+                newaudiolength = utils.duratioMillis(path + "/" + fname + ".3gpp");
+                int decalage = (newaudiolength - lastaudiolength);
                 if (ZimagePaths.Count > 0)
                 {
                     utils.decalerZImage(ZimagePaths.ToArray(), decalage / 1000, path + "/" + fname);
