@@ -639,8 +639,8 @@ namespace Velrenia
             Intent intent = new Intent(MediaStore.ActionImageCapture);
             pointDuree = txtTimer_recording.Text;
             // The recorder's displayed time, e.g. "01:25", becomes "01 25" and then "00 01 25".
-            // Colons are not used in the file name, and IndexOnTime turns the spaces back into colons
-            // when it parses the name.
+            // Colons are not used in the file name, and IndexOnTime turns the spaces back into
+            // colons when it parses the name.
             pointDuree = pointDuree.Replace(':', ' ');
             if (pointDuree.Split(' ').Length == 2)
             {
